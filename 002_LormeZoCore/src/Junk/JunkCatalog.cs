@@ -39,21 +39,21 @@ namespace LormeZo.Core.Junk
                     Id = "user-temp", Group = GroupSystem, DefaultSelected = true,
                     Title = L.T("ไฟล์ชั่วคราวของผู้ใช้ (Temp)"),
                     Description = L.T("ไฟล์ที่โปรแกรมและตัวติดตั้งทิ้งไว้ใน %TEMP% (ข้ามไฟล์ที่ใหม่กว่าที่ตั้งไว้และไฟล์ที่กำลังใช้งาน)"),
-                    Targets = ctx => new[] { new JunkTarget(AppEnv.TempDir, "*", recurse: true, minAge: ctx.TempMinAge, deleteRootDir: true) },
+                    Targets = ctx => new[] { new JunkTarget(AppEnv.TempDir, "*", recursive: true, minAge: ctx.TempMinAge, removeEmptyDirs: true) },
                 },
                 new JunkCategory
                 {
                     Id = "windows-temp", Group = GroupSystem, DefaultSelected = true, NeedsAdmin = true,
                     Title = L.T("ไฟล์ชั่วคราวของ Windows"),
                     Description = @"C:\Windows\Temp",
-                    Targets = ctx => new[] { new JunkTarget(Path.Combine(Win, "Temp"), "*", recurse: true, minAge: ctx.TempMinAge, deleteRootDir: true) },
+                    Targets = ctx => new[] { new JunkTarget(Path.Combine(Win, "Temp"), "*", recursive: true, minAge: ctx.TempMinAge, removeEmptyDirs: true) },
                 },
                 new JunkCategory
                 {
                     Id = "wu-cache", Group = GroupSystem, DefaultSelected = true, NeedsAdmin = true,
                     Title = L.T("ไฟล์ดาวน์โหลดของ Windows Update"),
                     Description = L.T("อัปเดตที่ติดตั้งเสร็จแล้ว (SoftwareDistribution\\Download) — Windows จะดาวน์โหลดใหม่เองถ้าจำเป็น"),
-                    Targets = _ => new[] { new JunkTarget(Path.Combine(Win, @"SoftwareDistribution\Download"), "*", recurse: true, deleteRootDir: true) },
+                    Targets = _ => new[] { new JunkTarget(Path.Combine(Win, @"SoftwareDistribution\Download"), "*", recursive: true, removeEmptyDirs: true) },
                 },
                 DeliveryOptimization(),
                 new JunkCategory
@@ -63,10 +63,10 @@ namespace LormeZo.Core.Junk
                     Description = L.T("Windows Error Reporting ที่ส่งแล้วหรือค้างอยู่"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\WER"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(AppEnv.ProgramData, @"Microsoft\Windows\WER\ReportArchive"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(AppEnv.ProgramData, @"Microsoft\Windows\WER\ReportQueue"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(AppEnv.ProgramData, @"Microsoft\Windows\WER\Temp"), "*", recurse: true, deleteRootDir: true),
+                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\WER"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(AppEnv.ProgramData, @"Microsoft\Windows\WER\ReportArchive"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(AppEnv.ProgramData, @"Microsoft\Windows\WER\ReportQueue"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(AppEnv.ProgramData, @"Microsoft\Windows\WER\Temp"), "*", recursive: true, removeEmptyDirs: true),
                     },
                 },
                 new JunkCategory
@@ -76,10 +76,10 @@ namespace LormeZo.Core.Junk
                     Description = L.T("ไฟล์ .dmp ที่เกิดตอนโปรแกรมหรือ Windows แครช (ใช้วิเคราะห์ปัญหาเท่านั้น)"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Local, "CrashDumps"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Win, "Minidump"), "*", recurse: true, deleteRootDir: true),
+                        new JunkTarget(Path.Combine(Local, "CrashDumps"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Win, "Minidump"), "*", recursive: true, removeEmptyDirs: true),
                         new JunkTarget(Win, "MEMORY.DMP"),
-                        new JunkTarget(Path.Combine(Win, "LiveKernelReports"), "*.dmp", recurse: true, deleteRootDir: true),
+                        new JunkTarget(Path.Combine(Win, "LiveKernelReports"), "*.dmp", recursive: true, removeEmptyDirs: true),
                     },
                 },
                 new JunkCategory
@@ -89,9 +89,9 @@ namespace LormeZo.Core.Junk
                     Description = L.T("ไฟล์ .log / .etl / .cab ใน C:\\Windows\\Logs ที่เก่ากว่า 7 วัน"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Win, "Logs"), "*.log", minAge: TimeSpan.FromDays(7), recurse: true),
-                        new JunkTarget(Path.Combine(Win, "Logs"), "*.etl", minAge: TimeSpan.FromDays(7), recurse: true),
-                        new JunkTarget(Path.Combine(Win, @"Logs\CBS"), "*.cab", minAge: TimeSpan.FromDays(7), recurse: true),
+                        new JunkTarget(Path.Combine(Win, "Logs"), "*.log", minAge: TimeSpan.FromDays(7), recursive: true),
+                        new JunkTarget(Path.Combine(Win, "Logs"), "*.etl", minAge: TimeSpan.FromDays(7), recursive: true),
+                        new JunkTarget(Path.Combine(Win, @"Logs\CBS"), "*.cab", minAge: TimeSpan.FromDays(7), recursive: true),
                     },
                 },
                 new JunkCategory
@@ -101,8 +101,8 @@ namespace LormeZo.Core.Junk
                     Description = L.T("thumbcache / iconcache ของ Explorer — Windows สร้างใหม่ได้ (ไฟล์ที่ Explorer ใช้อยู่จะถูกข้าม)"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\Explorer"), "thumbcache_*.db", deleteRootDir: false),
-                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\Explorer"), "iconcache_*.db", deleteRootDir: false),
+                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\Explorer"), "thumbcache_*.db", removeEmptyDirs: false),
+                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\Explorer"), "iconcache_*.db", removeEmptyDirs: false),
                     },
                 },
                 new JunkCategory
@@ -112,14 +112,14 @@ namespace LormeZo.Core.Junk
                     Description = L.T("DirectX / NVIDIA / AMD / Intel shader cache — เกมอาจกระตุกช่วงแรกหลังล้างขณะสร้างใหม่"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Local, "D3DSCache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"NVIDIA\DXCache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"NVIDIA\GLCache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"AMD\DxCache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"AMD\DxcCache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"AMD\VkCache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"AMD\GLCache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"Intel\ShaderCache"), "*", recurse: true, deleteRootDir: true),
+                        new JunkTarget(Path.Combine(Local, "D3DSCache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"NVIDIA\DXCache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"NVIDIA\GLCache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"AMD\DxCache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"AMD\DxcCache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"AMD\VkCache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"AMD\GLCache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"Intel\ShaderCache"), "*", recursive: true, removeEmptyDirs: true),
                     },
                 },
                 new JunkCategory
@@ -129,9 +129,9 @@ namespace LormeZo.Core.Junk
                     Description = L.T("$Windows.~BT / $Windows.~WS / $GetCurrent — ลบเมื่ออัปเกรดเสร็จแล้วเท่านั้น"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(SysDrive, "$Windows.~BT"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(SysDrive, "$Windows.~WS"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(SysDrive, "$GetCurrent"), "*", recurse: true, deleteRootDir: true),
+                        new JunkTarget(Path.Combine(SysDrive, "$Windows.~BT"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(SysDrive, "$Windows.~WS"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(SysDrive, "$GetCurrent"), "*", recursive: true, removeEmptyDirs: true),
                     },
                 },
                 WindowsOld(),
@@ -149,9 +149,9 @@ namespace LormeZo.Core.Junk
                     Description = L.T("Recent items และ Jump List ของแถบงาน (ไม่ลบไฟล์จริง ลบแค่ประวัติ)"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent"), "*.lnk", deleteRootDir: false),
-                        new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent\AutomaticDestinations"), "*", recurse: true, deleteRootDir: false),
-                        new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent\CustomDestinations"), "*", recurse: true, deleteRootDir: false),
+                        new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent"), "*.lnk", removeEmptyDirs: false),
+                        new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent\AutomaticDestinations"), "*", recursive: true, removeEmptyDirs: false),
+                        new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent\CustomDestinations"), "*", recursive: true, removeEmptyDirs: false),
                     },
                 },
                 RunHistory(),
@@ -178,12 +178,12 @@ namespace LormeZo.Core.Junk
                     Description = L.T("npm, pip, Yarn, NuGet (HTTP cache), Go build cache — ดาวน์โหลดใหม่ได้เมื่อจำเป็น"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Local, "npm-cache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"pip\Cache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"Yarn\Cache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"NuGet\v3-cache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, @"NuGet\plugins-cache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(Local, "go-build"), "*", recurse: true, deleteRootDir: true),
+                        new JunkTarget(Path.Combine(Local, "npm-cache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"pip\Cache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"Yarn\Cache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"NuGet\v3-cache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, @"NuGet\plugins-cache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(Local, "go-build"), "*", recursive: true, removeEmptyDirs: true),
                     },
                 },
             });
@@ -354,7 +354,7 @@ namespace LormeZo.Core.Junk
                     Title = L.T("แคชของ Opera"),
                     Description = L.T("ไฟล์แคชหน้าเว็บ โค้ด และกราฟิก (ไม่ลบประวัติ รหัสผ่าน หรือคุกกี้)"),
                     Warning = () => ProcessUtil.IsRunning(new[] { "opera" }) ? L.T("Opera เปิดอยู่ — บางไฟล์อาจลบไม่ได้") : null,
-                    Targets = _ => operaDirs.SelectMany(d => ChromiumCacheDirs.Select(c => new JunkTarget(Path.Combine(d, c), "*", recurse: true, deleteRootDir: true))),
+                    Targets = _ => operaDirs.SelectMany(d => ChromiumCacheDirs.Select(c => new JunkTarget(Path.Combine(d, c), "*", recursive: true, removeEmptyDirs: true))),
                 };
             }
 
@@ -369,11 +369,11 @@ namespace LormeZo.Core.Junk
                     Warning = () => ProcessUtil.IsRunning(new[] { "firefox" }) ? L.T("Firefox เปิดอยู่ — บางไฟล์อาจลบไม่ได้") : null,
                     Targets = _ => FastDir.SubDirs(ffProfiles).SelectMany(p => new[]
                     {
-                        new JunkTarget(Path.Combine(p, "cache2"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(p, "startupCache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(p, "thumbnails"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(p, "jumpListCache"), "*", recurse: true, deleteRootDir: true),
-                        new JunkTarget(Path.Combine(p, "shader-cache"), "*", recurse: true, deleteRootDir: true),
+                        new JunkTarget(Path.Combine(p, "cache2"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(p, "startupCache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(p, "thumbnails"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(p, "jumpListCache"), "*", recursive: true, removeEmptyDirs: true),
+                        new JunkTarget(Path.Combine(p, "shader-cache"), "*", recursive: true, removeEmptyDirs: true),
                     }),
                 };
             }
@@ -396,7 +396,7 @@ namespace LormeZo.Core.Junk
             // Root-level caches (shader caches and Crashpad reports) are yielded once per User
             // Data folder, before any per-profile targets.
             foreach (var d in ChromiumRootCacheDirs)
-                yield return new JunkTarget(Path.Combine(userData, d), "*", recurse: true, deleteRootDir: true);
+                yield return new JunkTarget(Path.Combine(userData, d), "*", recursive: true, removeEmptyDirs: true);
             foreach (var profile in FastDir.SubDirs(userData))
             {
                 // Only subfolders that contain a Preferences file are treated as profiles. Other
@@ -404,7 +404,7 @@ namespace LormeZo.Core.Junk
                 // per-profile cache targets.
                 if (!File.Exists(Path.Combine(profile, "Preferences"))) continue; // ไม่ใช่โฟลเดอร์โปรไฟล์
                 foreach (var d in ChromiumCacheDirs)
-                    yield return new JunkTarget(Path.Combine(profile, d), "*", recurse: true, deleteRootDir: true);
+                    yield return new JunkTarget(Path.Combine(profile, d), "*", recursive: true, removeEmptyDirs: true);
             }
         }
 
@@ -449,11 +449,11 @@ namespace LormeZo.Core.Junk
                     foreach (var (dir, _) in electronApps)
                         if (Directory.Exists(dir))
                             foreach (var c in new[] { "Cache", "Code Cache", "GPUCache", "DawnCache", "DawnGraphiteCache", "DawnWebGPUCache", "CachedData", "CachedExtensionVSIXs" })
-                                list.Add(new JunkTarget(Path.Combine(dir, c), "*", recurse: true, deleteRootDir: true));
+                                list.Add(new JunkTarget(Path.Combine(dir, c), "*", recursive: true, removeEmptyDirs: true));
                     // Spotify and Steam are added whether or not their folders exist, unlike the
                     // Electron apps above.
-                    list.Add(new JunkTarget(Path.Combine(Local, @"Spotify\Data"), "*", recurse: true, deleteRootDir: true));
-                    list.Add(new JunkTarget(Path.Combine(Local, @"Steam\htmlcache"), "*", recurse: true, deleteRootDir: true));
+                    list.Add(new JunkTarget(Path.Combine(Local, @"Spotify\Data"), "*", recursive: true, removeEmptyDirs: true));
+                    list.Add(new JunkTarget(Path.Combine(Local, @"Steam\htmlcache"), "*", recursive: true, removeEmptyDirs: true));
                     return list;
                 },
             };

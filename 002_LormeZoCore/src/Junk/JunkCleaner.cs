@@ -124,7 +124,7 @@ public static class JunkCleaner
                     if (real) { skipped++; continue; }
 
                     var r = FileDeleter.DeleteFile(f.Path, false);
-                    if (r == DeleteOutcome.Removed) freed += f.Size;
+                    if (r == DeleteOutcome.Deleted) freed += f.Size;
                     else if (r == DeleteOutcome.Failed) skipped++;
                 }
                 foreach (var root in c.ScannedRoots) RemoveEmptyDirs(root, isRoot: true);

@@ -26,7 +26,7 @@ namespace LormeZo.Core.Monitor
             {
                 int files = Entries.Count(e => e.Kind == LeftoverKind.File || e.Kind == LeftoverKind.Folder);
                 int reg = Entries.Count(e => e.Kind == LeftoverKind.RegistryKey || e.Kind == LeftoverKind.RegistryValue);
-                int svc = Entries.Count(e => e.Kind == LeftoverKind.Service || e.Kind == LeftoverKind.Task);
+                int svc = Entries.Count(e => e.Kind == LeftoverKind.Service || e.Kind == LeftoverKind.ScheduledTask);
                 return L.F("{0} ไฟล์/โฟลเดอร์ · {1} รีจิสทรี · {2} บริการ/งาน", files, reg, svc);
             }
         }

@@ -114,7 +114,7 @@ namespace LormeZo.Core.Programs
                         foreach (var kv in snap)
                         {
                             if (tracked.Contains(kv.Key)) continue;
-                            if (!tracked.Contains(kv.Value.ppid)) continue;
+                            if (!tracked.Contains(kv.Value.parent)) continue;
                             var st = ProcessUtil.GetStartTimeUtc(kv.Key);
                             // A process started before startUtc is an older process reusing a
                             // tracked parent's PID; when the start time cannot be read, the

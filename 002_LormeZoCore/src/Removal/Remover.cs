@@ -65,7 +65,7 @@ namespace LormeZo.Core.Removal
                 {
                     // A kill failure or timeout is ignored; the folder delete then reports the
                     // locked file on its own.
-                    try { using (var pr = Process.GetProcessById(fp.Pid)) { pr.Kill(); pr.WaitForExit(5000); AppEnv.Log("killed " + fp.Pid + " " + fp.Name); } }
+                    try { using (var pr = Process.GetProcessById(fp.pid)) { pr.Kill(); pr.WaitForExit(5000); AppEnv.Log("killed " + fp.pid + " " + fp.path); } }
                     catch { }
                 }
             }

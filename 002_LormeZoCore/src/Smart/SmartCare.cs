@@ -19,3 +19,27 @@ namespace LormeZo.Core.Smart
         Keep
     }
 }
+
+namespace LormeZo.Core.Smart
+{
+    /// <summary>What the advisor says of one startup item.</summary>
+    public sealed class Advice
+    {
+        public AdviceKind Kind { get; set; }
+        public string Text { get; set; }
+
+        public string Label
+        {
+            get
+            {
+                switch (Kind)
+                {
+                    case AdviceKind.CanDisable: return L.T("ปิดได้");
+                    case AdviceKind.Optional: return L.T("แล้วแต่การใช้งาน");
+                    case AdviceKind.Keep: return L.T("ควรเปิดไว้");
+                    default: return "";
+                }
+            }
+        }
+    }
+}

@@ -265,7 +265,7 @@ namespace LormeZo.Core.Util
                 // Desktop rule: anything under a desktop is protected except a .lnk or .url that
                 // sits directly in that desktop. For example, Desktop\a.lnk is allowed, but
                 // Desktop\sub\a.lnk is refused.
-                if (PathUtil.IsUnder(p, d, childOnly: false))
+                if (PathUtil.IsUnder(p, d, allowEqual: true))
                 {
                     // อนุญาตเฉพาะทางลัด .lnk/.url ที่อยู่บนเดสก์ท็อปโดยตรง
                     var isLnk = string.Equals(Path.GetExtension(p), ".lnk", StringComparison.OrdinalIgnoreCase)
@@ -278,20 +278,20 @@ namespace LormeZo.Core.Util
             {
                 // Allowed branches are checked before protected ones, so a file under Start Menu
                 // Programs is allowed even if a protected branch also contains it.
-                if (PathUtil.IsUnder(p, a, childOnly: false)) return false;
+                if (PathUtil.IsUnder(p, a, allowEqual: true)) return false;
             }
             foreach (var t in _protectedTrees)
             {
-                // childOnly is true here, so the branch root folder itself is not caught by this
+                // allowEqual is false here, so the branch root folder itself is not caught by this
                 // rule; it is protected only if it is also an exact entry.
-                if (PathUtil.IsUnder(p, t, childOnly: true))
+                if (PathUtil.IsUnder(p, t, allowEqual: false))
                 {
                     // allowSystem: ยอมให้ลบไฟล์ลึกใน Windows ยกเว้น WinSxS/servicing/System32\config
-                    if (allowSystem && PathUtil.IsUnder(p, AppEnv.WindowsDir, childOnly: false) &&
+                    if (allowSystem && PathUtil.IsUnder(p, AppEnv.WindowsDir, allowEqual: true) &&
                         PathUtil.Depth(p) >= 3 &&
-                        !PathUtil.IsUnder(p, Path.Combine(AppEnv.WindowsDir, "WinSxS"), childOnly: true) &&
-                        !PathUtil.IsUnder(p, Path.Combine(AppEnv.WindowsDir, "servicing"), childOnly: true) &&
-                        !PathUtil.IsUnder(p, Path.Combine(AppEnv.WindowsDir, @"System32\config"), childOnly: true))
+                        !PathUtil.IsUnder(p, Path.Combine(AppEnv.WindowsDir, "WinSxS"), allowEqual: false) &&
+                        !PathUtil.IsUnder(p, Path.Combine(AppEnv.WindowsDir, "servicing"), allowEqual: false) &&
+                        !PathUtil.IsUnder(p, Path.Combine(AppEnv.WindowsDir, @"System32\config"), allowEqual: false))
                     {
                         // With allowSystem, files at depth 3 or more under Windows can be deleted,
                         // except anything under WinSxS, servicing or System32\config.
@@ -323,11 +323,11 @@ namespace LormeZo.Core.Util
                                          Path.Combine(Path.GetPathRoot(AppEnv.WindowsDir), "Recovery"),
                                          AppEnv.DataDir })
             {
-                if (PathUtil.IsUnder(p, PathUtil.Normalize(root), childOnly: true)) return true;
+                if (PathUtil.IsUnder(p, PathUtil.Normalize(root), allowEqual: false)) return true;
             }
             // AppDir can throw, so its check is skipped on failure and the file is not marked as a
             // system file because of it.
-            try { if (PathUtil.IsUnder(p, AppEnv.AppDir, childOnly: true)) return true; } catch { /* keep */ }
+            try { if (PathUtil.IsUnder(p, AppEnv.AppDir, allowEqual: false)) return true; } catch { /* keep */ }
             var real = PathUtil.FinalPath(p);  // inside System32 by link = system too
             // The check is repeated on the resolved target only when it differs from the written
             // path.

@@ -62,6 +62,10 @@ namespace LormeZo.Core.Util
             return null;
         }
 
+        /// <summary>The ShellLink coclass; created to read and write .lnk files through IShellLinkW.</summary>
+        [ComImport, Guid("00021401-0000-0000-C000-000000000046")]
+        private class CShellLink { }
+
         /// <summary>
         /// The vtable order of these methods must match the IShellLinkW interface exactly;
         /// reordering or removing one will call the wrong method.
