@@ -323,7 +323,7 @@ namespace LormeZo.Dialogs
         /// locked behind Pro and unchecked until it's unlocked.</summary>
         private void ApplyPlanLocks()
         {
-            var pro = LormeZo.Core.Licensing.License.Has(ProFeature.AdvancedClean);
+            var pro = LormeZo.Core.Licensing.License.Has(ProFeature.DeepScan);
             int locked = 0;
             foreach (var it in _items)
             {
@@ -351,7 +351,7 @@ namespace LormeZo.Dialogs
         {
             // Require handles the upsell; the locks are only reapplied when the plan now grants
             // the feature.
-            if (!LormeZo.Helpers.Pro.Require(ProFeature.AdvancedClean, this))
+            if (!LormeZo.Helpers.Pro.Require(ProFeature.DeepScan, this))
                 return;
             ApplyPlanLocks();
             UpdateReviewFooter();
@@ -382,12 +382,10 @@ namespace LormeZo.Dialogs
             switch (it.Kind)
             {
                 case LeftoverKind.Folder:
-                case LeftoverKind.DriverStore:
                     Ui.OpenFolder(it.Path);
                     break;
                 case LeftoverKind.RegistryKey:
                 case LeftoverKind.RegistryValue:
-                case LeftoverKind.InstallerProduct:
                     RegeditAt(it.Path);
                     break;
             }
@@ -428,13 +426,13 @@ namespace LormeZo.Dialogs
             var running = await Task.Run(() => ProcessUtil.ProcessesUnder(folders));
             if (running.Count > 0)
             {
-                var names = running.Select(r => Path.GetFileName(r.Path)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+                var names = running.Select(r => Path.GetFileName(r.path)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                 if (!Ui.Confirm(L.F("โปรแกรมต่อไปนี้ยังเปิดอยู่จากโฟลเดอร์ที่จะลบ:\n• {0}\n\nปิดโปรแกรมเหล่านี้แล้วลบต่อหรือไม่?\n(งานที่ยังไม่ได้บันทึกในโปรแกรมนั้นอาจหาย — เลือก No เพื่อกลับไปปิดเอง)",
                                    string.Join("\n• ", names)), confirmDefault: true))
                     return;
                 // The processes are closed before the phase switches to Removing, so the user can
                 // still back out at the confirm above.
-                await Task.Run(() => ProcessUtil.CloseProcesses(running.Select(r => r.Pid)));
+                await Task.Run(() => ProcessUtil.CloseProcesses(running.Select(r => r.pid)));
             }
 
             _phase = Phase.Removing;

@@ -84,8 +84,8 @@ namespace LormeZo.Helpers
             string th = null;
             // A context-qualified key "context|text" is tried first so the same text can translate
             // differently per place, then the bare text.
-            if (ctx != null && Core.Localization.L.TryTranslate(ctx + "|" + s, ref th)) { d.SetValue(p, th); return; }
-            if (Core.Localization.L.TryTranslate(s, ref th)) { d.SetValue(p, th); return; }
+            if (ctx != null && Core.Localization.L.TryTranslate(ctx + "|" + s, out th)) { d.SetValue(p, th); return; }
+            if (Core.Localization.L.TryTranslate(s, out th)) { d.SetValue(p, th); return; }
             HasThai(s);
         }
 

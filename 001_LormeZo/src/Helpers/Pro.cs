@@ -21,7 +21,7 @@ namespace LormeZo.Helpers
 
         public static void Show(Window owner = null)
         {
-            var dlg = new ProWindow(ProFeature.None) { Owner = owner ?? ActiveWindow() };
+            var dlg = new ProWindow(ProFeature.General) { Owner = owner ?? ActiveWindow() };
             dlg.ShowDialog();
         }
 
@@ -30,16 +30,16 @@ namespace LormeZo.Helpers
         {
             switch (f)
             {
-                case ProFeature.BulkUninstall: return L.T("ถอนการติดตั้งหลายโปรแกรมพร้อมกัน");
-                case ProFeature.DeepRemnants:  return L.T("ลบร่องรอยเชิงลึก (บริการ งานตามกำหนดเวลา PATH ไฟร์วอลล์ COM)");
-                case ProFeature.ForceRemove:   return L.T("บังคับลบโปรแกรมที่ถอนไม่ได้");
-                case ProFeature.SnapshotUndo:  return L.T("ติดตามการติดตั้ง เพื่อถอนได้ครบ 100%");
-                case ProFeature.WinApps:       return L.T("ลบแอป Windows และ bloatware");
-                case ProFeature.Privacy:       return L.T("ล้างแคชเบราว์เซอร์ แอป และร่องรอยความเป็นส่วนตัว");
+                case ProFeature.BatchUninstall: return L.T("ถอนการติดตั้งหลายโปรแกรมพร้อมกัน");
+                case ProFeature.DeepScan:      return L.T("ลบร่องรอยเชิงลึก (บริการ งานตามกำหนดเวลา PATH ไฟร์วอลล์ COM)");
+                case ProFeature.ForceUninstall: return L.T("บังคับลบโปรแกรมที่ถอนไม่ได้");
+                case ProFeature.InstallMonitor: return L.T("ติดตามการติดตั้ง เพื่อถอนได้ครบ 100%");
+                case ProFeature.StoreApps:     return L.T("ลบแอป Windows และ bloatware");
+                case ProFeature.DeepJunk:      return L.T("ล้างแคชเบราว์เซอร์ แอป และร่องรอยความเป็นส่วนตัว");
                 case ProFeature.AutoClean:     return L.T("ล้างขยะอัตโนมัติทุกสัปดาห์");
-                case ProFeature.FullRepair:    return L.T("ซ่อมสิ่งตกค้างทั้งระบบ และลดขนาด WinSxS");
-                case ProFeature.SmartTools:    return L.T("ผู้ช่วยอัจฉริยะ (โปรแกรมที่ไม่ได้ใช้ · คำแนะนำ startup · Smart Clean)");
-                // Features with no listed title, including None, return null, so callers must
+                case ProFeature.SystemRepair:  return L.T("ซ่อมสิ่งตกค้างทั้งระบบ และลดขนาด WinSxS");
+                case ProFeature.SmartCare:     return L.T("ผู้ช่วยอัจฉริยะ (โปรแกรมที่ไม่ได้ใช้ · คำแนะนำ startup · Smart Clean)");
+                // Features with no listed title, including General, return null, so callers must
                 // handle a missing title.
                 default: return null;
             }

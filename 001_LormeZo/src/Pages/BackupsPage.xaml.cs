@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using LormeZo.Core;
+using LormeZo.Core.Localization;
 using LormeZo.Core.Removal;
 using LormeZo.Core.Util;
 using LormeZo.Helpers;

@@ -123,7 +123,7 @@ namespace LormeZo.Pages
         private async void ResidueFix_Click(object sender, RoutedEventArgs e)
         {
             // The Pro check runs before anything is collected or confirmed.
-            if (!Pro.Require(ProFeature.SafeUninstall, Window.GetWindow(this))) return;
+            if (!Pro.Require(ProFeature.SystemRepair, Window.GetWindow(this))) return;
             List<LeftoverItem> sel = _residue.Where(i => i.IsSelected).ToList();
             // An empty selection returns silently without a prompt.
             if (sel.Count == 0 || !Ui.Confirm(
@@ -238,7 +238,7 @@ namespace LormeZo.Pages
                 DeleteOutcome o = FileDeleter.Delete(f.Path, true, false);
                 // A deletion scheduled for reboot counts as a success, so that row is removed from
                 // the list too.
-                if (o == DeleteOutcome.Recycled || o == DeleteOutcome.Deleted || o == DeleteOutcome.ScheduledReboot)
+                if (o == DeleteOutcome.Recycled || o == DeleteOutcome.Deleted || o == DeleteOutcome.PendingReboot)
                     _large.Remove(f);
                 else failed++;
             }
@@ -286,7 +286,7 @@ namespace LormeZo.Pages
 
         private async void DismClean_Click(object sender, RoutedEventArgs e)
         {
-            if (!Pro.Require(ProFeature.SafeUninstall, Window.GetWindow(this))) return;
+            if (!Pro.Require(ProFeature.SystemRepair, Window.GetWindow(this))) return;
             if (!Ui.Confirm(LC.T("เริ่มล้าง Component Store? อาจใช้เวลา 5–30 นาที ระหว่างนั้นใช้เครื่องได้ตามปกติ"), "LormeZo", false)) return;
             await RunDism("/Cleanup-Image /StartComponentCleanup", LC.T("กำลังล้าง Component Store…"));
         }

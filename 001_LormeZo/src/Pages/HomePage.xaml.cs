@@ -262,9 +262,9 @@ namespace LormeZo.Pages
             {
                 // Any locked id starting with "junk" maps to SmartClean, and "residue" maps to
                 // ResidueFinder. Every other locked id falls through to Privacy.
-                var feat = f.Id.StartsWith("junk") ? ProFeature.SmartClean
-                         : f.Id == "residue" ? ProFeature.ResidueFinder
-                         : ProFeature.Privacy;
+                var feat = f.Id.StartsWith("junk") ? ProFeature.SmartCare
+                         : f.Id == "residue" ? ProFeature.SystemRepair
+                         : ProFeature.DeepJunk;
                 if (!Pro.Require(feat)) return;
             }
             if (f.Id == "junk" || f.Id == "junk-deep") { UpdateCleanButton(); await CleanAsync(); return; }

@@ -43,7 +43,7 @@ public partial class JunkPage : UserControl, IPage
     }
 
     private void Unlock_Click(object sender, System.Windows.RoutedEventArgs e)
-        => Pro.Require(global::LormeZo.Core.Licensing.ProFeature.SizeFilter, System.Windows.Window.GetWindow(this));
+        => Pro.Require(global::LormeZo.Core.Licensing.ProFeature.DeepJunk, System.Windows.Window.GetWindow(this));
 
     /// <summary>
     /// A new context is built on each use, so a changed TempMinAgeHours setting applies from the

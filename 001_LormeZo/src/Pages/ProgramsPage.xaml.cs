@@ -152,7 +152,7 @@ public partial class ProgramsPage : UserControl, IPage
         {
             if (mode == "unused")
             {
-                if (!Pro.Require(ProFeature.UnusedApps, Window.GetWindow(this)))
+                if (!Pro.Require(ProFeature.SmartCare, Window.GetWindow(this)))
                 {
                     // This is deferred because it changes IsChecked from inside this Checked
                     // handler. It switches to "all", which fires this handler again with mode

@@ -103,7 +103,7 @@ namespace LormeZo.Pages
             Settings.Current.Save();
             // The restart prompt appears only when the resolved language differs from the running
             // one, so picking Auto when it resolves to the current language just saves.
-            if (L.Resolve(lang) == L.Lang) return;
+            if (L.Resolve(lang, null) == L.Lang) return;
             if (Ui.Confirm(L.T("เปิด LormeZo ใหม่ตอนนี้เพื่อเปลี่ยนภาษา?"), "LormeZo"))
                 Ui.Restart("--page=settings");
         }
@@ -136,7 +136,7 @@ namespace LormeZo.Pages
             var want = AutoClean.IsChecked == true;
             // Without the Pro feature the box is reverted under the guard, so the revert does not
             // re-enter this handler.
-            if (want && !Pro.Require(ProFeature.Automation, Window.GetWindow(this))) { _loading = true; AutoClean.IsChecked = false; _loading = false; return; }
+            if (want && !Pro.Require(ProFeature.AutoClean, Window.GetWindow(this))) { _loading = true; AutoClean.IsChecked = false; _loading = false; return; }
             // The box is disabled while the task change runs, which blocks a second click from
             // starting an overlapping enable or disable.
             AutoClean.IsEnabled = false; AutoCat_Click(null!, null!);

@@ -13,6 +13,7 @@ using LormeZo.Core.Removal;
 using LormeZo.Core.Smart;
 using LormeZo.Core.Startup;
 using LormeZo.Helpers;
+using License = LormeZo.Core.Licensing.License;
 
 namespace LormeZo.Pages
 {
@@ -44,7 +45,7 @@ namespace LormeZo.Pages
 
         private void ApplyAdvice()
         {
-            bool isPro = License.Has(ProFeature.SmartAdvisor);
+            bool isPro = License.Has(ProFeature.SmartCare);
             foreach (var i in _items)
             {
                 var a = Advisor.ForStartup(i);

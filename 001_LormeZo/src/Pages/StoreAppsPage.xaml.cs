@@ -88,7 +88,7 @@ namespace LormeZo.Pages
         {
             // The license check runs first and may open a modal upgrade window; removal goes ahead
             // only if the feature is granted when it closes.
-            if (!Pro.Require(Core.Licensing.ProFeature.WinApps, Window.GetWindow(this))) return;
+            if (!Pro.Require(Core.Licensing.ProFeature.StoreApps, Window.GetWindow(this))) return;
             if (_busy) return;
 
             var sel = _apps.Where(a => a.IsSelected).ToList();
