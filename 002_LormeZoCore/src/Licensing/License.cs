@@ -176,7 +176,7 @@ namespace LormeZo.Core.Licensing
         private static string Common(Reply r, string otherFormat)
         {
             if (!r.Reached) return L.T("เชื่อมต่อเซิร์ฟเวอร์ไม่ได้ — ตรวจสอบอินเทอร์เน็ตแล้วลองอีกครั้ง");
-            if (r.Error == null) return L.F("เซิร์ฟเวอร์ยังไม่พร้อม ({0})", "HTTP " + r.Status);
+            if (r.Error == null) return L.F("เซิร์ฟเวอร์ยังไม่พร้อม ({0}) — ลองใหม่อีกครั้งภายหลัง", "HTTP " + r.Status);
             return L.F(otherFormat, r.Error);
         }
 
