@@ -77,8 +77,7 @@ namespace LormeZo.Core.Licensing
         /// <summary>Reads the saved token again and raises Changed when the plan differs.</summary>
         internal static void Reload()
         {
-            string token = null;
-            try { if (File.Exists(TokenFile)) token = File.ReadAllText(TokenFile).Trim(); } catch { }
+            string token = ReadToken();
             var st = Evaluate(token, out _);
             bool changed;
             lock (Gate)
@@ -87,6 +86,17 @@ namespace LormeZo.Core.Licensing
                 _status = st;
             }
             if (changed) Changed?.Invoke(null, EventArgs.Empty);
+        }
+
+        private static string ReadToken()
+        {
+            try { return File.Exists(TokenFile) ? File.ReadAllText(TokenFile).Trim() : null; } catch { return null; }
+        }
+
+        private static void DropToken()
+        {
+            try { File.Delete(TokenFile); } catch { }
+            Reload();
         }
 
         private static LicenseStatus Evaluate(string token, out string error)
@@ -254,14 +264,12 @@ namespace LormeZo.Core.Licensing
 
         private static async Task<LicenseResult> Release(TimeSpan timeout)
         {
-            string token = null;
-            try { if (File.Exists(TokenFile)) token = File.ReadAllText(TokenFile).Trim(); } catch { }
+            string token = ReadToken();
             if (string.IsNullOrEmpty(token)) return Fail(L.T("ไม่พบคีย์ในเครื่องนี้"));
             var r = await Call("release", new Dictionary<string, string> { ["machine"] = MachineId.Value, ["token"] = token }, timeout).ConfigureAwait(false);
             if (!r.Reached) return Fail(L.T("ต้องเชื่อมต่ออินเทอร์เน็ตเพื่อคืนสิทธิ์ของเครื่องนี้"));
             if (r.Status >= 400 || r.Error != null) return Fail(L.F("คืนสิทธิ์ไม่สำเร็จ ({0})", r.Error ?? "HTTP " + r.Status));
-            try { File.Delete(TokenFile); } catch { }
-            Reload();
+            DropToken();
             return new LicenseResult { Ok = true, Message = L.T("คืนสิทธิ์เครื่องนี้แล้ว — นำคีย์ไปใช้กับเครื่องอื่นได้เลย") };
         }
 
@@ -272,8 +280,7 @@ namespace LormeZo.Core.Licensing
         public static void ReleaseForUninstall(TimeSpan timeout)
         {
             try { Release(timeout).GetAwaiter().GetResult(); } catch (Exception ex) { AppEnv.Log("release: " + ex.Message); }
-            try { File.Delete(TokenFile); } catch { }
-            Reload();
+            DropToken();
         }
 
         /// <summary>
@@ -283,22 +290,13 @@ namespace LormeZo.Core.Licensing
         public static async Task RefreshAsync(TimeSpan maxAge)
         {
             EnsureLoaded();
-            string token;
-            try
-            {
-                if (!File.Exists(TokenFile) || DateTime.UtcNow - File.GetLastWriteTimeUtc(TokenFile) < maxAge) return;
-                token = File.ReadAllText(TokenFile).Trim();
-            }
-            catch { return; }
+            string token = ReadToken();
+            if (token == null || DateTime.UtcNow - File.GetLastWriteTimeUtc(TokenFile) < maxAge) return;
             var r = await Call("refresh", new Dictionary<string, string> { ["machine"] = MachineId.Value, ["token"] = token }, CallTimeout).ConfigureAwait(false);
             if (!r.Reached) return;
             if (r.Token != null) Accept(r.Token);
             // A revoked key or released seat ends the licence here too.
-            else if (r.Error == "revoked" || r.Error == "not_found")
-            {
-                try { File.Delete(TokenFile); } catch { }
-                Reload();
-            }
+            else if (r.Error == "revoked" || r.Error == "not_found") DropToken();
         }
     }
 }
