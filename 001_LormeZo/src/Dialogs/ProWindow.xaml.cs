@@ -78,13 +78,16 @@ namespace LormeZo.Dialogs
 
         private void Recover_Click(object sender, RoutedEventArgs e)
         {
-            try { Process.Start(new ProcessStartInfo(License.RecoverUrl) { UseShellExecute = true }); }
+            var url = License.RecoverUrl;
+            if (url == null) { Ui.Error(L.T("เชื่อมต่อเซิร์ฟเวอร์ไม่ได้ — ตรวจสอบอินเทอร์เน็ตแล้วลองอีกครั้ง")); return; }
+            try { Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); }
             catch (Exception ex) { Ui.Error(ex.Message); }
         }
 
         private async void Buy_Click(object sender, RoutedEventArgs e)
         {
             var url = License.CheckoutUrl;
+            if (url == null) { Ui.Error(L.T("เชื่อมต่อเซิร์ฟเวอร์ไม่ได้ — ตรวจสอบอินเทอร์เน็ตแล้วลองอีกครั้ง")); return; }
             try { Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); }
             catch (Exception ex)
             {

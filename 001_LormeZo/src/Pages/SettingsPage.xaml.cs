@@ -161,7 +161,7 @@ namespace LormeZo.Pages
         {
             var f = AppEnv.CurrentLogFile;
             if (System.IO.File.Exists(f)) System.Diagnostics.Process.Start("notepad.exe", "\"" + f + "\"");
-            else Ui.OpenFolder(AppEnv.LogDir);
+            else { System.IO.Directory.CreateDirectory(AppEnv.LogDir); Ui.OpenFolder(AppEnv.LogDir); }
         }
     }
 }

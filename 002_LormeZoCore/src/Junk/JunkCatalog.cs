@@ -78,7 +78,7 @@ namespace LormeZo.Core.Junk
                     {
                         new JunkTarget(Path.Combine(Local, "CrashDumps"), "*", recursive: true, removeEmptyDirs: true),
                         new JunkTarget(Path.Combine(Win, "Minidump"), "*", recursive: true, removeEmptyDirs: true),
-                        new JunkTarget(Win, "MEMORY.DMP"),
+                        new JunkTarget(Win, "MEMORY.DMP", recursive: false, removeEmptyDirs: false),
                         new JunkTarget(Path.Combine(Win, "LiveKernelReports"), "*.dmp", recursive: true, removeEmptyDirs: true),
                     },
                 },
@@ -89,9 +89,9 @@ namespace LormeZo.Core.Junk
                     Description = L.T("ไฟล์ .log / .etl / .cab ใน C:\\Windows\\Logs ที่เก่ากว่า 7 วัน"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Win, "Logs"), "*.log", minAge: TimeSpan.FromDays(7), recursive: true),
-                        new JunkTarget(Path.Combine(Win, "Logs"), "*.etl", minAge: TimeSpan.FromDays(7), recursive: true),
-                        new JunkTarget(Path.Combine(Win, @"Logs\CBS"), "*.cab", minAge: TimeSpan.FromDays(7), recursive: true),
+                        new JunkTarget(Path.Combine(Win, "Logs"), "*.log", minAge: TimeSpan.FromDays(7), recursive: true, removeEmptyDirs: false),
+                        new JunkTarget(Path.Combine(Win, "Logs"), "*.etl", minAge: TimeSpan.FromDays(7), recursive: true, removeEmptyDirs: false),
+                        new JunkTarget(Path.Combine(Win, @"Logs\CBS"), "*.cab", minAge: TimeSpan.FromDays(7), recursive: true, removeEmptyDirs: false),
                     },
                 },
                 new JunkCategory
@@ -101,8 +101,8 @@ namespace LormeZo.Core.Junk
                     Description = L.T("thumbcache / iconcache ของ Explorer — Windows สร้างใหม่ได้ (ไฟล์ที่ Explorer ใช้อยู่จะถูกข้าม)"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\Explorer"), "thumbcache_*.db", removeEmptyDirs: false),
-                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\Explorer"), "iconcache_*.db", removeEmptyDirs: false),
+                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\Explorer"), "thumbcache_*.db", recursive: false, removeEmptyDirs: false),
+                        new JunkTarget(Path.Combine(Local, @"Microsoft\Windows\Explorer"), "iconcache_*.db", recursive: false, removeEmptyDirs: false),
                     },
                 },
                 new JunkCategory
@@ -149,7 +149,7 @@ namespace LormeZo.Core.Junk
                     Description = L.T("Recent items และ Jump List ของแถบงาน (ไม่ลบไฟล์จริง ลบแค่ประวัติ)"),
                     Targets = _ => new[]
                     {
-                        new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent"), "*.lnk", removeEmptyDirs: false),
+                        new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent"), "*.lnk", recursive: false, removeEmptyDirs: false),
                         new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent\AutomaticDestinations"), "*", recursive: true, removeEmptyDirs: false),
                         new JunkTarget(Path.Combine(Roaming, @"Microsoft\Windows\Recent\CustomDestinations"), "*", recursive: true, removeEmptyDirs: false),
                     },

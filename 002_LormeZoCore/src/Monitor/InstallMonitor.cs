@@ -111,7 +111,7 @@ namespace LormeZo.Core.Monitor
                 l("npm-cache"), l("pip"), l("NuGet"), l("Yarn"), l("go-build"), l("Docker"),
                 // Windows rewrites icon/shell caches constantly during an install; their few
                 // genuine install changes are covered by uninstall / app-path / store entries.
-                l(""), l("IconCache.db"),
+                l("IconCache.db"),
                 // Constant per-user writes that are never install residue: shortcut/MRU
                 // recency lists and app profiles.
                 ro(@"Microsoft\Windows\Recent"), ro(@"Mozilla\Firefox\Profiles"),
@@ -334,7 +334,7 @@ namespace LormeZo.Core.Monitor
                         if (RegExcluded(p)) continue;
                         ulong ch = Hash.Continue(Hash.Continue(rootHash, "\\"), child);
                         if (!v.Key(p, ch)) continue;
-                        heavy.Add((h, sub + "\\" + child, p, ch));
+                        heavy.Add((hive, sub + "\\" + child, p, ch));
                     }
                 }
                 finally { NativeMethods.RegCloseKey(h); }
