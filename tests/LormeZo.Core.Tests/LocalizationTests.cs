@@ -1,3 +1,4 @@
+using System.Xml.Linq;
 using LormeZo.Core.Localization;
 using LormeZo.Core.Util;
 using Xunit;
@@ -35,6 +36,29 @@ namespace LormeZo.Core.Tests
                 Assert.Equal("1 ไฟล์", L.F("{0:N0} ไฟล์", 1));
             }
             finally { L.Set("th"); }
+        }
+
+        [Fact]
+        public void Every_fixed_thai_text_in_the_xaml_translates_to_english()
+        {
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(root.FullName, "001_LormeZo"))) root = root.Parent;
+            static bool Thai(string s) => s.Any(c => c >= '\u0E00' && c <= '\u0E7F');
+            var left = new List<string>();
+            try
+            {
+                L.Set("en");
+                // The attributes Localizer translates; "{...}" values are bindings or markup extensions.
+                // Only "ไทย", the language's own name in the language picker, stays Thai on purpose.
+                foreach (var file in Directory.GetFiles(Path.Combine(root.FullName, "001_LormeZo", "src"), "*.xaml", SearchOption.AllDirectories))
+                    foreach (var a in XDocument.Load(file).Descendants().Attributes())
+                        if (a.Name.LocalName is "Text" or "Content" or "Header" or "ToolTip" or "Tag" or "Title"
+                            && !a.Value.StartsWith('{') && Thai(a.Value)
+                            && !(L.TryTranslate(a.Value, out var english) && (!Thai(english) || english == "ไทย")))
+                            left.Add(Path.GetFileName(file) + ": " + a.Value);
+            }
+            finally { L.Set("th"); }
+            Assert.Empty(left);
         }
     }
 }
