@@ -14,7 +14,7 @@ namespace LormeZo.Core.Programs
         /// PowerShell helper C turns null into an empty string and replaces CR, LF and 0x1F with
         /// spaces, so one value cannot break the record layout that PowerShell.Records reads.
         /// </summary>
-        private const string Clean = @"function C($v){ if($null -eq $v){''} else {([string]$v) -replace '[\r\n\x1F]',' '} }
+        internal const string Clean = @"function C($v){ if($null -eq $v){''} else {([string]$v) -replace '[\r\n\x1F]',' '} }
 ";
 
         /// <summary>สกัดรายการ task ทั้งหมด — ได้ path / ชื่อ / สถานะ / ไฟล์ที่เรียก / trigger</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LormeZo.Core.Localization;
+using LormeZo.Core.Programs;
 using LormeZo.Core.Util;
 
 namespace LormeZo.Core.StoreApps
@@ -10,10 +11,6 @@ namespace LormeZo.Core.StoreApps
     /// </summary>
     public static class StoreAppManager
     {
-        // Same C helper as ScheduledTasks: null becomes '', CR/LF/0x1F become spaces.
-        private const string Clean = @"function C($v){ if($null -eq $v){''} else {([string]$v) -replace '[\r\n\x1F]',' '} }
-";
-
         // Package name -> Thai key of the reason shown for apps suggested for removal.
         private static readonly Dictionary<string, string> Bloat = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
@@ -51,7 +48,8 @@ namespace LormeZo.Core.StoreApps
         public static List<StoreApp> List()
         {
             // The manifest's DisplayName is read per package; a failed read leaves it empty.
-            var ps = Clean + @"
+            // ScheduledTasks' C helper: null becomes '', CR/LF/0x1F become spaces.
+            var ps = ScheduledTasks.Clean + @"
 Get-AppxPackage | Where-Object { -not $_.IsFramework -and $_.SignatureKind -ne 'System' -and -not $_.NonRemovable } | ForEach-Object {
   $p = $_
   $dn = (Get-AppxPackageManifest $p -ErrorAction SilentlyContinue).Package.Properties.DisplayName
