@@ -78,7 +78,7 @@ namespace LormeZo.Core.Licensing
         internal static void Reload()
         {
             string token = ReadToken();
-            var st = Evaluate(token, out _);
+            var st = Evaluate(token);
             bool changed;
             lock (Gate)
             {
@@ -99,11 +99,10 @@ namespace LormeZo.Core.Licensing
             Reload();
         }
 
-        private static LicenseStatus Evaluate(string token, out string error)
+        private static LicenseStatus Evaluate(string token)
         {
-            error = "empty";
             if (string.IsNullOrEmpty(token)) return new LicenseStatus { Plan = Plan.Free };
-            var p = LicenseToken.Verify(token, MachineId.Value, TrustedKeys, DateTime.UtcNow, out error);
+            var p = LicenseToken.Verify(token, MachineId.Value, TrustedKeys, DateTime.UtcNow, out var error);
             // An expired trial comes back with its payload and the "expired" error.
             if (p == null || error != null)
                 return new LicenseStatus { Plan = Plan.Free, TrialEnded = p != null && p.IsTrial && error == "expired" };
