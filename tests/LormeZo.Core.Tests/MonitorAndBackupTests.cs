@@ -77,5 +77,13 @@ namespace LormeZo.Core.Tests
             Assert.Equal((Microsoft.Win32.RegistryValueKind.ExpandString, @"C:\Acme"), (m.PathEntries[0].Kind, m.PathEntries[0].Segment));
             Assert.Equal(1, m.RestorableCount);   // files are reported, not restored
         }
+
+        [Fact]
+        public void Cancelled_removal_still_saves_its_backup_manifest()
+        {
+            var item = new LeftoverItem { Kind = LeftoverKind.File, Path = @"C:\Program Files\Acme\acme.exe" };
+            Assert.Throws<OperationCanceledException>(() => new Remover().Remove(new[] { item }, "Cancelled Acme", null, new CancellationToken(true)));
+            Assert.Contains(BackupManager.List(), m => m.Description == "Cancelled Acme");
+        }
     }
 }

@@ -50,6 +50,7 @@ namespace LormeZo.Core.Tests
             Assert.False(fp.MatchesName("Acme", out _));
             Assert.True(fp.MatchesPublisher("ACME"));
             Assert.False(fp.PathMentionsProduct(@"C:\Users\u\AppData\Roaming\AcmeWriter\cfg"));
+            Assert.Contains("Acme Writer", ProgramFingerprint.NameVariants("Acme Writer x64", null));   // a bare arch word goes whole
 
             // What the install trace recorded is the product's own name.
             var traced = ProgramFingerprint.Capture(p, new InstallTrace { DisplayNames = { "Acme Writer" } }, new List<InstalledProgram>());

@@ -232,7 +232,7 @@ public static class RegistryCleaner
     /// Reg-exports a .reg backup of the affected keys to
     /// LocalAppData\CalviRa\PCOptimizer\RegistryBackups\backup-yyyymmdd-hhmmss.reg
     /// (via reg.exe), then deletes/removes each item. Returns (fixed, failed, backup path).
-    /// Nothing is removed when no key could be backed up.
+    /// An issue whose key could not be backed up is not removed.
     /// </summary>
     public static (int fixedCount, int failed, string? backupPath) Fix(IEnumerable<RegistryIssue> issues)
     {
@@ -246,15 +246,16 @@ public static class RegistryCleaner
 
         // Export every key we are about to touch so the change is reversible.
         var exports = new List<string>();
+        var exported = new HashSet<string>();
         var part = 0;
         // Both branches of the conditional yield KeyPath, so value fixes export their whole
         // containing key; Distinct means a key shared by several issues is exported once.
         foreach (var keyPath in list.Select(x => x.Hive + "\\" + (x.DeleteKey ? x.KeyPath : x.KeyPath)).Distinct())
         {
             var part2 = Path.Combine(BackupFolder, $"part-{part++}.reg");
-            // Only parts that reg.exe exported with exit code 0 join the backup, so issues whose
-            // key failed to export are still removed below without their own copy.
-            if (RegExe("export", keyPath, part2, "/y") == 0) exports.Add(part2);
+            // Only parts that reg.exe exported with exit code 0 join the backup, and issues whose
+            // key failed to export are left in place below and counted as failed.
+            if (RegExe("export", keyPath, part2, "/y") == 0) { exports.Add(part2); exported.Add(keyPath); }
         }
         // Merge all parts into the single backup file (drop each part's
         // "Windows Registry Editor Version 5.00" header).
@@ -278,6 +279,7 @@ public static class RegistryCleaner
         var fixedCount = 0; var failed = 0;
         foreach (var it in list)
         {
+            if (!exported.Contains(it.Hive + "\\" + it.KeyPath)) { failed++; continue; }
             try
             {
                 // Any hive string other than "HKCU" maps to HKLM.

@@ -35,7 +35,7 @@ namespace LormeZo.Core.Junk
                 new JunkCategory
                 {
                     // The user Temp folder is filtered by ctx.TempMinAge, so recently written
-                    // files are kept. deleteRootDir is set to true on this target.
+                    // files are kept. Emptied subfolders are removed; the Temp folder itself stays.
                     Id = "user-temp", Group = GroupSystem, DefaultSelected = true,
                     Title = L.T("ไฟล์ชั่วคราวของผู้ใช้ (Temp)"),
                     Description = L.T("ไฟล์ที่โปรแกรมและตัวติดตั้งทิ้งไว้ใน %TEMP% (ข้ามไฟล์ที่ใหม่กว่าที่ตั้งไว้และไฟล์ที่กำลังใช้งาน)"),

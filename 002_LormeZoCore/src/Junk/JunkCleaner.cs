@@ -88,7 +88,7 @@ public static class JunkCleaner
                 c.FileCount = c.Files.Count;
             }
 
-            c.Status = c.Warning?.Invoke();
+            c.Status ??= c.Warning?.Invoke();
         }
         catch (OperationCanceledException) { throw; }
         catch (Exception ex)

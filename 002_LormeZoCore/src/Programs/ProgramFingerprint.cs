@@ -93,7 +93,7 @@ namespace LormeZo.Core.Programs
         /// Inc." needs two passes, first ", Inc." and then " Software", and that is why
         /// PublisherVariants loops.
         /// </summary>
-        static readonly Regex CorpSuffix = new Regex(@"[\s,.]*(?:inc|llc|ltd|limited|corp|corporation|co|company|gmbh|ag|sa|s\.a|srl|bv|b\.v|oy|ab|as|plc|pty|kk|software|technologies|technology)\.?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        static readonly Regex CorpSuffix = new Regex(@"[\s,.]*\b(?:inc|llc|ltd|limited|corp|corporation|co|company|gmbh|ag|sa|s\.a|srl|bv|b\.v|oy|ab|as|plc|pty|kk|software|technologies|technology)\.?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         /// <summary>
         /// Folder names that say nothing about which program owns the folder. When an install directory is
         /// named one of these the real product is the parent ("C:\Program Files\bin" is a payload folder,
@@ -386,8 +386,8 @@ namespace LormeZo.Core.Programs
             {
                 string before = s;
                 s = TrailingParen.Replace(s, "").Trim();
-                s = TrailingVersion.Replace(s, "").Trim();
                 s = TrailingArch.Replace(s, "").Trim();
+                s = TrailingVersion.Replace(s, "").Trim();
                 s = s.TrimEnd('-', '–', ',', '_', ' ');
                 if (s == before) break;
             }

@@ -73,8 +73,8 @@ namespace LormeZo.Core.Removal
             foreach (var item in list)
             {
                 // Cancelling stops between items. Items already removed stay removed, and the
-                // manifest is not saved on this path.
-                ct.ThrowIfCancellationRequested();
+                // manifest is still saved below so their backups can be restored.
+                if (ct.IsCancellationRequested) break;
                 progress?.Report(L.F("กำลังลบ: {0}", item.DisplayPath));
                 try
                 {
@@ -109,6 +109,7 @@ namespace LormeZo.Core.Removal
             // A manifest save failure is only logged, so the removal result still reports success
             // even if the backup cannot be listed.
             try { session.Save(); } catch (Exception ex) { AppEnv.Log("backup manifest save failed: " + ex.Message); }
+            ct.ThrowIfCancellationRequested();
             AppEnv.Log("remove '" + description + "' done: removed=" + r.Removed + " failed=" + r.Failed + " pending=" + r.PendingReboot);
             return r;
         }

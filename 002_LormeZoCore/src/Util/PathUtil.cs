@@ -117,8 +117,9 @@ namespace LormeZo.Core.Util
             }
 
             // Last resort: character-level — take the prefix ending at the first occurrence of a known executable extension.
+            // Extensions are tried by where they occur, earliest first; a missing one (-1, as uint) sorts last.
             var exts = new[] { ".exe", ".dll", ".sys", ".ocx", ".cpl", ".msc", ".bat", ".cmd", ".ico" };
-            foreach (var ext in exts)
+            foreach (var ext in exts.OrderBy(x => (uint)s.IndexOf(x, StringComparison.OrdinalIgnoreCase)))
             {
                 int k = s.IndexOf(ext, StringComparison.OrdinalIgnoreCase);
                 // A match at index 0 has no path before it, so it is skipped.
@@ -264,8 +265,8 @@ namespace LormeZo.Core.Util
             while (a != null && a.Length > 3 && !SafeDirExists(a)) a = Parent(a);
             if (a == null) return false;
             // Enumerating the nearest surviving ancestor confirms the caller could have seen the
-            // entry; a denied listing returns false.
-            try { Directory.EnumerateFileSystemEntries(a).GetEnumerator().MoveNext(); } catch (UnauthorizedAccessException) { return false; } catch { }   // vacancy the caller cannot verify is not vacancy
+            // entry; a denied or failed listing returns false.
+            try { using (var e = Directory.EnumerateFileSystemEntries(a).GetEnumerator()) e.MoveNext(); } catch { return false; }   // vacancy the caller cannot verify is not vacancy
             return true;
         }
 
