@@ -200,6 +200,8 @@ namespace LormeZo.Dialogs
 
                     // Per program: fingerprint it together with its matching trace.
                     var fp = await Task.Run(() => ProgramFingerprint.Capture(p, TraceStore.FindFor(p, traces)));
+                    // The window was closed while working: unwind instead of starting the uninstaller.
+                    if (_phase == Phase.Done) throw new OperationCanceledException();
 
                     // 1) run the uninstaller
                     if (!_forced && p.UninstallerExists)
@@ -213,6 +215,8 @@ namespace LormeZo.Dialogs
                         // uninstaller itself keeps running, which is why closing the window warns
                         // that it continues.
                         var res = await UninstallRunner.RunAsync(p, OptQuiet.IsChecked == true, WorkProgress, _skipWait.Token);
+                        // The window was closed during the wait: unwind instead of scanning.
+                        if (_phase == Phase.Done) throw new OperationCanceledException();
                         anyRun = true;
                         _rebootRequired |= res.RebootRequired;
                         _sRun.Note = res.Message;
@@ -359,6 +363,9 @@ namespace LormeZo.Dialogs
 
         private void UpdateReviewFooter()
         {
+            // Once removal has started, a tick in the still-visible grid must not bring the
+            // Remove button back.
+            if (_phase != Phase.Review) return;
             var sel = _items.Where(i => i.IsSelected).ToList();
             var size = sel.Sum(i => i.SizeBytes);
             FooterText.Text = L.F("เลือก {0:N0} จาก {1:N0} รายการ", sel.Count, _items.Count) + (size > 0 ? " · " + Format.Bytes(size) : "");
@@ -452,6 +459,9 @@ namespace LormeZo.Dialogs
             {
                 AppEnv.Log("remove failed: " + ex);
                 Ui.Error(L.F("ลบไม่สำเร็จ: {0}", ex.Message));
+                // The done panel then reports the failure rather than "nothing to remove".
+                _result = new RemovalResult { Failed = sel.Count };
+                _result.Errors.Add(ex.Message);
             }
             // Changed is set even when removal threw, because some items may already have been
             // deleted before the failure.
@@ -546,14 +556,17 @@ namespace LormeZo.Dialogs
         private void OnClosing(object? sender, CancelEventArgs e)
         {
             // Closing while removing is always refused, because a half-finished removal can't be
-            // abandoned. While working, the user may confirm, and then both waits are cancelled so
-            // the async flow unwinds.
+            // abandoned. While working, the user may confirm, and then both waits are cancelled and
+            // the phase set to Done so the async flow unwinds. An uninstaller that was started
+            // counts as a change, since it keeps running.
             if (_phase == Phase.Working || _phase == Phase.Removing)
             {
                 if (_phase == Phase.Removing || !Ui.Confirm(L.T("ยังทำงานไม่เสร็จ ต้องการปิดหน้าต่างหรือไม่?\n(ตัวถอนการติดตั้งที่เปิดอยู่จะยังทำงานต่อ)")))
                 { e.Cancel = true; return; }
                 _skipWait?.Cancel();
                 _cancelScan?.Cancel();
+                _phase = Phase.Done;
+                Changed |= _skipWait != null;
             }
         }
     }

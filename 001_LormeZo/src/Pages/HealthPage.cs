@@ -92,6 +92,8 @@ namespace LormeZo.Pages
             {
                 AppEnv.Log("health scan failed: " + ex);
                 ResidueStatus.Text = LC.F("ตรวจไม่สำเร็จ: {0}", ex.Message);
+                // The earlier results stay listed, so their selection can still be removed.
+                ResidueFix.IsEnabled = _residue.Any(i => i.IsSelected);
             }
             finally
             {

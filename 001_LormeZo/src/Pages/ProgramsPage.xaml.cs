@@ -66,8 +66,8 @@ public partial class ProgramsPage : UserControl, IPage
                 p.HasTrace = TraceStore.FindFor(p, traces) is not null;
                 p.Advisory = Advisor.BundlewareNote(p);
             }
-            // UsageNote belongs to the old objects. The new programs start with no note, so the
-            // "unused" filter would show nothing until FindUnusedAsync runs again.
+            // UsageNote belongs to the old objects. The new programs start with no note, so while
+            // the "unused" filter is on, FindUnusedAsync runs again at the end of the load.
             _unusedReady = false; // a fresh list needs a fresh usage check
 
             _all.Clear();
@@ -91,6 +91,7 @@ public partial class ProgramsPage : UserControl, IPage
                         Dispatcher.BeginInvoke(() => { p.SizeBytes = size; UpdateSummary(); });
                 }
             });
+            if (_filter == "unused") { await FindUnusedAsync(); _view.Refresh(); UpdateSummary(); }
         }
         catch (Exception ex)
         {
@@ -161,6 +162,9 @@ public partial class ProgramsPage : UserControl, IPage
                     return;
                 }
                 await FindUnusedAsync();
+                // A filter picked while the scan ran wins, and a failed scan keeps the previous one.
+                if (rb.IsChecked != true) return;
+                if (!_unusedReady && !_unusedBusy) { Dispatcher.BeginInvoke(() => SelectFilter(_filter)); return; }
             }
             _filter = mode;
         }
@@ -228,8 +232,9 @@ public partial class ProgramsPage : UserControl, IPage
         }
         catch (Exception ex)
         {
-            // A failure is only logged. _unusedReady stays false, so the next request tries again.
+            // A failure is logged and shown. _unusedReady stays false, so the next request tries again.
             AppEnv.Log("unused finder failed: " + ex);
+            Ui.Error(L.F("เกิดข้อผิดพลาด: {0}", ex.Message));
         }
         finally
         {
