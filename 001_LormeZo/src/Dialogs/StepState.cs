@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace LormeZo.Dialogs;
 
 /// <summary>
-/// States a step in the guided rule workflow can take.
+/// States a step in the uninstall window's step list can take.
 /// </summary>
 public enum StepState
 {
