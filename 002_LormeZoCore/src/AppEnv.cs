@@ -9,7 +9,8 @@ namespace LormeZo.Core
 {
     /// <summary>
     /// Where things are on this machine, whether we run elevated, and the program's log.
-    /// The program's own data lives in %LOCALAPPDATA%\LormeZo.
+    /// The program's own data lives in %LOCALAPPDATA%\LormeZo (the history database
+    /// keeps the path LormeZoDatabase gives it).
     /// </summary>
     public static class AppEnv
     {

@@ -322,7 +322,7 @@ namespace LormeZo.Core.Monitor
                 {
                     // Ident hashing starts from a root constant instead of re-hashing the full
                     // key path per registry key — Hash.Path(path) == Hash.Path(rootPath) chained
-                    // with the same two steps, so identities are unchanged.
+                    // with the same two steps, so a key's id equals Hash.Path of its full path.
                     ulong rootHash = Hash.Path(rootPath);
                     v.Key(rootPath, rootHash);
                     // The hives' top level is a handful of enormous trees — depth-first that is
@@ -367,8 +367,7 @@ namespace LormeZo.Core.Monitor
             {
                 // Sized from the key's maximum name and data lengths and reused across the
                 // whole enumeration.
-                int protoCap = maxValName + 2;
-                var nameBuf = new char[protoCap];
+                var nameBuf = new char[maxValName + 2];
                 var dataBuf = new byte[Math.Max(maxValData, 16)];
                 ulong sep = Hash.Separator(keyHash);
                 for (int i = 0; ; i++)
@@ -385,7 +384,7 @@ namespace LormeZo.Core.Monitor
                     }
                     if (ret != 0) break;
                     var name = new string(nameBuf, 0, nameLen);
-                    v.Value(path, name, Hash.Continue(sep, name), Hash.Bytes(Hash.Int(14695981039346656037UL, vType), dataBuf, dataLen));
+                    v.Value(path, name, Hash.Continue(sep, name), Hash.Bytes(Hash.Int(Hash.Offset, vType), dataBuf, dataLen));
                 }
             }
             if (subCount == 0) return subs;
@@ -469,8 +468,8 @@ namespace LormeZo.Core.Monitor
 
         /// <summary>
         /// Produces the leftover list: everything present now that the snapshot predates.
-        /// The registry is walked under HKLM\SOFTWARE and HKCU\Software — HKCU is where installs
-        /// live for per-user software. HKEY_CLASSES_ROOT is a merged view of the Classes keys
+        /// The registry is walked under HKLM\SOFTWARE and HKCU\Software, and the two Environment keys —
+        /// HKCU is where installs live for per-user software. HKEY_CLASSES_ROOT is a merged view of the Classes keys
         /// under both, so it is never walked separately and never reported as a separate change.
         /// </summary>
         public static MonitorResult Diff(Snapshot before, IProgress<string> progress = null, CancellationToken ct = default)

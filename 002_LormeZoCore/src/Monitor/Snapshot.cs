@@ -24,7 +24,7 @@ namespace LormeZo.Core.Monitor
         public HashSet<ulong> Files { get; } = new HashSet<ulong>();
         public HashSet<ulong> Dirs { get; } = new HashSet<ulong>();
         public HashSet<ulong> Keys { get; } = new HashSet<ulong>();
-        /// <summary>keyHash → valueHash (เทียบแบบข้าม: เหลืออยู่ไหม / ค่าเปลี่ยนไปไหม)</summary>
+        /// <summary>value id (key hash and value name) → hash of its type and data (เทียบแบบข้าม: เหลืออยู่ไหม / ค่าเปลี่ยนไปไหม)</summary>
         public Dictionary<ulong, ulong> Values { get; } = new Dictionary<ulong, ulong>();
         public HashSet<string> Tasks { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         public HashSet<string> Services { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);

@@ -92,10 +92,10 @@ namespace LormeZo.Core.Util
             if (h == IntPtr.Zero) return null;
             try
             {
-                if (!NativeMethods.GetProcessTimes(h, out long ct, out _, out _, out _)) return null;
+                if (!NativeMethods.GetProcessTimes(h, out long creation, out _, out _, out _)) return null;
                 // Creation time is a FILETIME; with the start time a caller can tell whether a
                 // reused PID is still the same process.
-                return DateTime.FromFileTimeUtc(ct);
+                return DateTime.FromFileTimeUtc(creation);
             }
             catch { return null; }
             finally { NativeMethods.CloseHandle(h); }

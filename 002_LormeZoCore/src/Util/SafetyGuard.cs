@@ -61,7 +61,7 @@ namespace LormeZo.Core.Util
         {
             lock (Gate)
             {
-                // Double-checked: a second caller that waited on the lock sees the lists already
+                // Checked under the lock: a second caller that waited on the lock sees the lists already
                 // built and returns.
                 if (_exactDirs != null) return;
                 var exact = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -430,7 +430,7 @@ namespace LormeZo.Core.Util
 
         private static bool IsProtectedMicrosoftKey(string[] rest)
         {
-            var asSoftwarePath = string.Join("\\", rest);
+            var belowMicrosoft = string.Join("\\", rest);
             // Only keys strictly below these prefixes can be deleted. For example, Uninstall\
             // itself is refused, but Uninstall\App is allowed.
             foreach (var allowed in new[] {
@@ -439,7 +439,7 @@ namespace LormeZo.Core.Util
                 @"Tracing\",
                 @"Windows\CurrentVersion\Explorer\Browser Helper Objects\",
                 @"Internet Explorer\Extensions\" })
-                if (asSoftwarePath.StartsWith(allowed, StringComparison.OrdinalIgnoreCase) && asSoftwarePath.Length > allowed.Length)
+                if (belowMicrosoft.StartsWith(allowed, StringComparison.OrdinalIgnoreCase) && belowMicrosoft.Length > allowed.Length)
                     return false;
             return true;
         }
