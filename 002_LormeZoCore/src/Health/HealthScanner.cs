@@ -27,8 +27,8 @@ namespace LormeZo.Core.Health
         public const string GroupHistory    = "ประวัติการเปิดโปรแกรมที่ไม่มีแล้ว (MuiCache / Compatibility Assistant)";
 
         /// <summary>
-        /// Runs each check in turn and returns every finding. Cancellation is checked only between
-        /// sections, so a section that has started always finishes. Protected items are removed
+        /// Runs each check in turn and returns every finding. Cancellation is checked between
+        /// sections, and within the shortcut walk. Protected items are removed
         /// only at the end.
         /// </summary>
         public static List<LeftoverItem> Scan(IProgress<string> progress = null, CancellationToken ct = default)
@@ -120,35 +120,35 @@ namespace LormeZo.Core.Health
             // ----- App Paths ชี้ไปไฟล์ที่ไม่มี -----
             if (progress != null) progress.Report(L.T("ตรวจรีจิสทรี…"));
 
-            foreach (var hive in new[] {
+            foreach (var keyPath in new[] {
                 "HKLM\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths",
                 "HKLM\\SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\App Paths",
                 "HKCU\\Software\\Microsoft\\Windows\\CurrentVersion\\App Paths" })
             {
                 // The same pattern covers the 64-bit, WOW6432Node and per-user App Paths trees.
                 // Each subkey's default value holds the executable path.
-                using var k = RegUtil.Open(hive, false);
+                using var k = RegUtil.Open(keyPath, false);
                 foreach (var sub in RegUtil.SubKeyNames(k))
                 {
                     using var sk = k.OpenSubKey(sub);
                     var exe = PathUtil.ExtractExecutable(RegUtil.GetString(sk, ""));
                     if (exe == null || !IsCheckable(exe) || !PathUtil.DefinitelyMissing(exe)) continue;
-                    Add(LeftoverKind.RegistryKey, hive + "\\" + sub, GroupRegistry,
+                    Add(LeftoverKind.RegistryKey, keyPath + "\\" + sub, GroupRegistry,
                         L.F("App Paths ชี้ไปยัง {0}", exe));
                 }
             }
 
             // SharedDLLs และร่องรอยการใช้งาน (MuiCache / Compatibility Assistant) ที่ชี้ไฟล์ที่ถูกลบไปแล้ว
-            var nestedPath = new List<LeftoverItem>();
+            var historyItems = new List<LeftoverItem>();
             // The Boolean marks history stores. Those items are collected apart and appended after
             // everything else, under GroupHistory.
-            foreach (var (hive, group, nested) in new[] {
+            foreach (var (keyPath, group, isHistory) in new[] {
                 ("HKLM\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\SharedDLLs", "SharedDLLs", false),
                 ("HKLM\\SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\SharedDLLs", "SharedDLLs", false),
                 ("HKCU\\Software\\Classes\\Local Settings\\Software\\Microsoft\\Windows\\Shell\\MuiCache", "MuiCache", true),
                 ("HKCU\\Software\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Compatibility Assistant\\Store", "Compatibility Assistant", true)})
             {
-                using var k = RegUtil.Open(hive, false);
+                using var k = RegUtil.Open(keyPath, false);
                 foreach (var name in RegUtil.ValueNames(k))
                 {
                     // MuiCache value names are a file path plus a suffix, so the suffix has to
@@ -157,8 +157,8 @@ namespace LormeZo.Core.Health
                     if (path == null || !IsCheckable(path) || !PathUtil.DefinitelyMissing(path)) continue;
                     // This item is built directly instead of through Add, because it must be
                     // appended last rather than in scan order.
-                    if (nested) nestedPath.Add(new LeftoverItem { Kind = LeftoverKind.RegistryValue, Path = hive, ValueName = name, Group = GroupHistory, IsSelected = true, Confidence = Confidence.High, Reason = L.F("{0} — ประวัติของไฟล์ที่ถูกลบไปแล้ว", group) });
-                    else Add(LeftoverKind.RegistryValue, hive, GroupRegistry, L.F("{0} อ้างถึงไฟล์ที่ไม่มีแล้ว", group), value: name);
+                    if (isHistory) historyItems.Add(new LeftoverItem { Kind = LeftoverKind.RegistryValue, Path = keyPath, ValueName = name, Group = GroupHistory, IsSelected = true, Confidence = Confidence.High, Reason = L.F("{0} — ประวัติของไฟล์ที่ถูกลบไปแล้ว", group) });
+                    else Add(LeftoverKind.RegistryValue, keyPath, GroupRegistry, L.F("{0} อ้างถึงไฟล์ที่ไม่มีแล้ว", group), value: name);
                 }
             }
             ct.ThrowIfCancellationRequested();
@@ -179,7 +179,7 @@ namespace LormeZo.Core.Health
 
             // ----- กฎไฟร์วอลล์ของโปรแกรมที่หายไป -----
             if (progress != null) progress.Report(L.T("ตรวจกฎไฟร์วอลล์…"));
-            using (var fw = RegUtil.Open("HKLM\\SYSTEM\\CurrentControlSet\\Services\\SharedAccess\\Parameters\\FirewallPolicy\\FirewallRules", false))
+            using (var fw = RegUtil.Open(LeftoverScanner.FirewallRulesKey, false))
                 foreach (var name in RegUtil.ValueNames(fw))
                 {
                     var app = LeftoverScanner.FirewallRuleApp(RegUtil.GetString(fw, name));
@@ -188,16 +188,16 @@ namespace LormeZo.Core.Health
                     // file seems missing.
                     if (PathUtil.IsUnder(app, AppEnv.WindowsDir, true)) continue;
                     if (!PathUtil.DefinitelyMissing(app)) continue;
-                    Add(LeftoverKind.RegistryValue, "HKLM\\SYSTEM\\CurrentControlSet\\Services\\SharedAccess\\Parameters\\FirewallPolicy\\FirewallRules", GroupFirewall,
+                    Add(LeftoverKind.RegistryValue, LeftoverScanner.FirewallRulesKey, GroupFirewall,
                         L.F("กฎสำหรับ {0}", app), name);
                 }
             ct.ThrowIfCancellationRequested();
 
             // ----- โฟลเดอร์ว่าง -----
             if (progress != null) progress.Report(L.T("ค้นหาโฟลเดอร์ว่าง…"));
-            var empties = new[] { AppEnv.ProgramFiles, AppEnv.ProgramFilesX86, AppEnv.ProgramData, AppEnv.RoamingAppData, AppEnv.LocalAppData,
+            var emptyDirRoots = new[] { AppEnv.ProgramFiles, AppEnv.ProgramFilesX86, AppEnv.ProgramData, AppEnv.RoamingAppData, AppEnv.LocalAppData,
                                   Path.Combine(AppEnv.LocalAppData, "Programs"), AppEnv.StartMenuPrograms(AppEnv.UserProfile), AppEnv.CommonStartMenuPrograms };
-            foreach (var root in empties)
+            foreach (var root in emptyDirRoots)
             {
                 if (!PathUtil.SafeDirExists(root)) continue;
                 foreach (var sub in FastDir.SubDirs(root))
@@ -214,7 +214,7 @@ namespace LormeZo.Core.Health
             }
 
             // ต่อท้ายด้วยประวัติการเปิดโปรแกรม แล้วตัดทุกรายการที่ SafetyGuard คุ้มครองออก
-            items.AddRange(nestedPath);
+            items.AddRange(historyItems);
             // This final filter applies SafetyGuard to every kind of item, including items found
             // by the per-section checks.
             items.RemoveAll(i =>

@@ -114,14 +114,14 @@ public static class JunkCleaner
             else
             {
                 // Done per file so the operation can be cancelled.
-                var realDir = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+                var behindReparseByDir = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
                 foreach (var f in c.Files)
                 {
                     ct.ThrowIfCancellationRequested();
                     var dir = PathUtil.Parent(f.Path);
-                    if (!realDir.TryGetValue(dir, out var real))
-                        realDir[dir] = real = f.Root != null && PathUtil.HasReparseAncestor(f.Path, f.Root);
-                    if (real) { skipped++; continue; }
+                    if (!behindReparseByDir.TryGetValue(dir, out var behindReparse))
+                        behindReparseByDir[dir] = behindReparse = f.Root != null && PathUtil.HasReparseAncestor(f.Path, f.Root);
+                    if (behindReparse) { skipped++; continue; }
 
                     var r = FileDeleter.DeleteFile(f.Path, false);
                     if (r == DeleteOutcome.Deleted) freed += f.Size;

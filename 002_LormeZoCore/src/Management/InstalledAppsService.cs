@@ -62,10 +62,10 @@ namespace LormeZo.Core.Management
                     if (key.GetValue("SystemComponent") is int c && c == 1 && string.IsNullOrWhiteSpace(uninstall))
                         continue;
 
-                    long estKb = 0;
+                    long estimatedBytes = 0;
                     // EstimatedSize is stored in kilobytes. For example, 2048 becomes 2097152
-                    // bytes. Despite its name, estKb holds bytes.
-                    if (key.GetValue("EstimatedSize") is int e) estKb = e * 1024L;
+                    // bytes.
+                    if (key.GetValue("EstimatedSize") is int e) estimatedBytes = e * 1024L;
 
                     // The Id records the hive, the root path and the subkey, so each entry can be
                     // found again in the registry.
@@ -80,7 +80,7 @@ namespace LormeZo.Core.Management
                         Name = name,
                         Publisher = key.GetValue("Publisher")?.ToString() ?? "",
                         Version = key.GetValue("DisplayVersion")?.ToString() ?? "",
-                        EstimatedBytes = estKb,
+                        EstimatedBytes = estimatedBytes,
                         UninstallCommand = uninstall,
                         QuietUninstallCommand = key.GetValue("QuietUninstallString")?.ToString() ?? "",
                         IconPath = CleanIcon(key.GetValue("DisplayIcon")?.ToString()),

@@ -69,8 +69,7 @@ namespace LormeZo.Core.Smart
             report.FreeJunkBytes = cats.Where(c => c.IsAvailable && !c.RequiresPro && c.DefaultSelected).Sum(c => c.SizeBytes);
             report.ProJunkBytes = cats.Where(c => c.IsAvailable && c.RequiresPro && c.DefaultSelected).Sum(c => c.SizeBytes);
 
-            // This holds both totals in GiB, not only the free part.
-            double freeGB = (report.FreeJunkBytes + report.ProJunkBytes) / (1024.0 * 1024 * 1024);
+            double junkGiB = (report.FreeJunkBytes + report.ProJunkBytes) / (1024.0 * 1024 * 1024);
             // Each finding needs more than 50 MiB in its group. Smaller amounts still count toward
             // the waste deduction.
             if (report.FreeJunkBytes > 50L * 1024 * 1024)
@@ -91,7 +90,7 @@ namespace LormeZo.Core.Smart
                 });
             // The deduction is 6 points per GiB of combined junk, capped at 25. For example, 2.5
             // GiB gives round(15) = 15, and 5 GiB or more gives 25.
-            int waste = (int)Math.Min(25, Math.Round(freeGB * 6));
+            int waste = (int)Math.Min(25, Math.Round(junkGiB * 6));
 
             ct.ThrowIfCancellationRequested();
 
@@ -235,7 +234,7 @@ namespace LormeZo.Core.Smart
                 f.IsLocked = f.RequiresPro && !pro;
 
             // The score is clamped to 5–100, so even the worst machine shows at least 5. Total
-            // deductions can reach 25+20+30+15+10 = 100.
+            // deductions can reach 25+25+30+15+10 = 105.
             report.Score = Math.Max(5, Math.Min(100, 100 - waste - boot - clutter - residue - disk));
             report.Grade = SmartReport.GradeOf(report.Score);
             report.Summary = report.Findings.Count == 0

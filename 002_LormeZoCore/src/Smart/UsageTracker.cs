@@ -240,7 +240,7 @@ namespace LormeZo.Core.Smart
             var list = new List<string>();
             try
             {
-                ScanDir(dir, ref list);
+                ScanDir(dir, list);
                 // The scan covers the top folder plus at most 40 direct subfolders and stops at
                 // 300 executables. This bounds the work on very large install trees.
                 foreach (var sub in Directory.EnumerateDirectories(dir).Take(40))
@@ -248,7 +248,7 @@ namespace LormeZo.Core.Smart
                     if (list.Count >= 300) break;
                     // An unreadable subfolder is skipped, and the executables already collected
                     // are kept.
-                    try { ScanDir(sub, ref list); } catch { }
+                    try { ScanDir(sub, list); } catch { }
                 }
             }
             catch { }
@@ -257,7 +257,7 @@ namespace LormeZo.Core.Smart
 
         private static readonly string[] HelperExePrefixes = { "unins", "uninst", "setup", "update", "crash", "install", "repair", "helper", "notif" };
 
-        private static void ScanDir(string folder, ref List<string> list)
+        private static void ScanDir(string folder, List<string> list)
         {
             foreach (var exe in Directory.EnumerateFiles(folder, "*.exe"))
             {

@@ -33,15 +33,13 @@ namespace LormeZo.Core.StoreApps
         public bool IsSelected
         {
             get => _isSelected;
-            // Set raises the change notification under the given property name, so the name must
-            // match the property.
-            set => Set(ref _isSelected, value, nameof(IsSelected));
+            set => Set(ref _isSelected, value);
         }
 
         public string Status
         {
             get => _status;
-            set => Set(ref _status, value, nameof(Status));
+            set => Set(ref _status, value);
         }
     }
 }
