@@ -81,12 +81,12 @@ public static class CookieCleaner
                 if (File.Exists(db)) yield return (db, false);
             }
         // Opera keeps a single profile under Roaming, not a User Data folder.
-        if ((string?)BrowserGuard.ForRule(rule)?.Key == "opera")
+        if (BrowserGuard.ForRule(rule)?.Key == "opera")
         {
             var db = Path.Combine(roaming, "Opera Software", "Opera Stable", "Network", "Cookies");
             if (File.Exists(db)) yield return (db, false);
         }
-        if ((string?)BrowserGuard.ForRule(rule)?.Key == "firefox")
+        if (BrowserGuard.ForRule(rule)?.Key == "firefox")
         {
             var profiles = Path.Combine(roaming, "Mozilla", "Firefox", "Profiles");
             foreach (var profile in SafeDirs(profiles))

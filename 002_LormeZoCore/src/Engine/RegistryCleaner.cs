@@ -248,14 +248,14 @@ public static class RegistryCleaner
         var exports = new List<string>();
         var exported = new HashSet<string>();
         var part = 0;
-        // Both branches of the conditional yield KeyPath, so value fixes export their whole
-        // containing key; Distinct means a key shared by several issues is exported once.
-        foreach (var keyPath in list.Select(x => x.Hive + "\\" + (x.DeleteKey ? x.KeyPath : x.KeyPath)).Distinct())
+        // Value fixes export their whole containing key; Distinct means a key shared by several
+        // issues is exported once.
+        foreach (var keyPath in list.Select(x => x.Hive + "\\" + x.KeyPath).Distinct())
         {
-            var part2 = Path.Combine(BackupFolder, $"part-{part++}.reg");
+            var partFile = Path.Combine(BackupFolder, $"part-{part++}.reg");
             // Only parts that reg.exe exported with exit code 0 join the backup, and issues whose
             // key failed to export are left in place below and counted as failed.
-            if (RegExe("export", keyPath, part2, "/y") == 0) { exports.Add(part2); exported.Add(keyPath); }
+            if (RegExe("export", keyPath, partFile, "/y") == 0) { exports.Add(partFile); exported.Add(keyPath); }
         }
         // Merge all parts into the single backup file (drop each part's
         // "Windows Registry Editor Version 5.00" header).

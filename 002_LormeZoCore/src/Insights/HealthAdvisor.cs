@@ -71,22 +71,22 @@ public static class HealthAdvisor
                 // A drive with 50 GB free of 500 GB gives 1 - 0.1 = 0.9, which reaches the
                 // Critical branch. The check is inclusive, so exactly 90% is Critical and exactly
                 // 80% is a Warning.
-                var usedPercent = 1d - (double)drive.AvailableFreeSpace / drive.TotalSize;
-                if (usedPercent >= 0.9)
+                var usedFraction = 1d - (double)drive.AvailableFreeSpace / drive.TotalSize;
+                if (usedFraction >= 0.9)
                 {
                     tips.Add(new HealthTip
                     {
-                        Title = $"System drive is {usedPercent * 100:0}% full",
+                        Title = $"System drive is {usedFraction * 100:0}% full",
                         Detail = "Run Deep Clean and remove large or duplicate files before Windows slows down.",
                         Action = "DeepClean",
                         Severity = TipSeverity.Critical
                     });
                 }
-                else if (usedPercent >= 0.8)
+                else if (usedFraction >= 0.8)
                 {
                     tips.Add(new HealthTip
                     {
-                        Title = $"System drive is {usedPercent * 100:0}% full",
+                        Title = $"System drive is {usedFraction * 100:0}% full",
                         Detail = "A weekly AutoClean keeps the system drive from filling up.",
                         Action = "Storage",
                         Severity = TipSeverity.Warning

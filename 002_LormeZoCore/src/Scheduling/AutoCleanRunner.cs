@@ -20,12 +20,12 @@ public static class AutoCleanRunner
         CancellationToken ct = default)
     {
         // Read once, so changes made mid-run do not affect this pass.
-        var unchecked_ = settings.UncheckedRuleIds;
+        var uncheckedIds = settings.UncheckedRuleIds;
         var selected = new List<(CleanRule Rule, RuleFinding Finding)>();
 
         // Only default-checked rules the user has not unticked are scanned. Deep clean is never
         // considered here, whatever IncludeDeepClean says.
-        foreach (var rule in catalog.Rules.Where(r => r.CheckedByDefault && !unchecked_.Contains(r.Id)))
+        foreach (var rule in catalog.Rules.Where(r => r.CheckedByDefault && !uncheckedIds.Contains(r.Id)))
         {
             var finding = ScanEngine.Scan(rule, ct);
             // Rules with nothing found are dropped so the cleaner only sees real work.
