@@ -5,8 +5,8 @@ using LormeZo.Core.Util;
 namespace LormeZo.Core.Programs
 {
     /// <summary>
-    /// One row from an Uninstall registry key. Only SizeBytes and the flag fields below raise
-    /// change notifications; the rest are plain values set once.
+    /// One row from an Uninstall registry key. Only SizeBytes and the fields set after the
+    /// list is read raise change notifications; the rest are plain values set once.
     /// </summary>
     public sealed class InstalledProgram : ObservableObject
     {

@@ -74,8 +74,8 @@ namespace LormeZo.Core.Programs
         private List<TaskInfo> _tasks;
         private List<string> _profiles;
 
-        // Per-scan cache of the scheduled task list; the installer-log cross check asks
-        // about tasks per entry.
+        // Cache of the scheduled task list, which a caller may share across scans; the
+        // installer-log cross check asks about tasks per entry.
         public List<TaskInfo> TaskCache { get => _tasks; set => _tasks = value; }
 
         public LeftoverScanner(ScanOptions options = null)
@@ -300,18 +300,18 @@ namespace LormeZo.Core.Programs
                             bool p;
                             return c.IsDirectory && _fp.MatchesName(c.Name, out p) && p;
                         }).ToList();
-                        var c2 = InOtherProfile(sub) ? Confidence.Low : root.TopConf;
+                        var folderConf = InOtherProfile(sub) ? Confidence.Low : root.TopConf;
                         // The publisher folder is taken whole only when every entry inside it,
                         // files included, is one of our product folders.
                         if (mine.Count > 0 && mine.Count == children.Count)
                         {
-                            Add(LeftoverKind.Folder, sub, c2,
+                            Add(LeftoverKind.Folder, sub, folderConf,
                                 L.T("โฟลเดอร์ผู้ผลิต (มีแค่ข้อมูลของโปรแกรมนี้)"), GroupFiles);
                         }
                         else
                         {
                             foreach (var child in mine)
-                                Add(LeftoverKind.Folder, child.Path, c2, reason: root.TopReason,
+                                Add(LeftoverKind.Folder, child.Path, folderConf, reason: root.TopReason,
                                     group: GroupFiles);
                         }
                         // An empty publisher folder is added Low; when children exist but none
@@ -540,14 +540,14 @@ namespace LormeZo.Core.Programs
                     {
                         using (var sub = key.OpenSubKey(name))
                         {
-                            string value = PathUtil.ExtractExecutable(RegUtil.GetString(sub, ""));
+                            string exe = PathUtil.ExtractExecutable(RegUtil.GetString(sub, ""));
                             string path = PathUtil.Normalize(RegUtil.GetString(sub, "Path"));
                             // An App Paths entry is ours when its executable or Path points into
                             // the install folder, or when its name is one of our executables and
                             // the registered executable is absent or gone.
-                            if (UnderInstall(value) || UnderInstall(path) ||
-                                (_fp.ExeNames.Contains(name) && (value == null ||
-                                                                 PathUtil.DefinitelyMissing(value))))
+                            if (UnderInstall(exe) || UnderInstall(path) ||
+                                (_fp.ExeNames.Contains(name) && (exe == null ||
+                                                                 PathUtil.DefinitelyMissing(exe))))
                             {
                                 Add(LeftoverKind.RegistryKey, root + "\\" + name, Confidence.High,
                                     L.T("ทางลัดคำสั่ง (App Paths) ของโปรแกรม"), GroupRegistry);
@@ -617,7 +617,7 @@ namespace LormeZo.Core.Programs
         /// </summary>
         private void ScanPathNamedValues()
         {
-            var hives = new[]
+            var sources = new[]
             {
                 (@"HKCU\Software\Classes\Local Settings\Software\Microsoft\Windows\Shell\MuiCache",
                  L.T("ประวัติชื่อโปรแกรมของ Windows (MuiCache)")),
@@ -631,9 +631,9 @@ namespace LormeZo.Core.Programs
                 (@"HKLM\SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\SharedDLLs", L.T("ตัวนับไฟล์ที่ใช้ร่วมกัน (SharedDLLs)")),
                 (@"HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\Folders", L.T("โฟลเดอร์ที่ Windows Installer จดจำไว้"))
             };
-            foreach (var hive in hives)
+            foreach (var (keyPath, reason) in sources)
             {
-                using (var key = RegUtil.Open(hive.Item1, false))
+                using (var key = RegUtil.Open(keyPath, false))
                 {
                     if (key == null) continue;
                     foreach (var name in RegUtil.ValueNames(key))
@@ -642,7 +642,7 @@ namespace LormeZo.Core.Programs
                         // rather than the data is matched.
                         var p = PathUtil.Normalize(name);
                         if (p != null && UnderInstall(p))
-                            Add(LeftoverKind.RegistryValue, hive.Item1, Confidence.High, hive.Item2,
+                            Add(LeftoverKind.RegistryValue, keyPath, Confidence.High, reason,
                                 GroupRegistry, valueName: name);
                     }
                 }
@@ -800,7 +800,7 @@ namespace LormeZo.Core.Programs
         /// </summary>
         private void ScanClasses()
         {
-            var ourApps = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var ourProgIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var hiveRoot in new[] { @"HKLM\SOFTWARE\Classes", @"HKCU\Software\Classes",
                                              @"HKLM\SOFTWARE\WOW6432Node\Classes" })
             {
@@ -915,14 +915,14 @@ namespace LormeZo.Core.Programs
                                     L.T("ชนิดไฟล์/โปรโตคอลที่โปรแกรมลงทะเบียนไว้"), GroupRegistry);
                                 // Collected ProgIDs feed the OpenWithProgids pass below, which is
                                 // skipped when none were found.
-                                ourApps.Add(subName);
+                                ourProgIds.Add(subName);
                             }
                         }
                     }
                 }
             }
 
-            if (ourApps.Count == 0) return;
+            if (ourProgIds.Count == 0) return;
             // Per-extension preference lists that point at our launcher.
             foreach (var hiveRoot in new[] { @"HKLM\SOFTWARE\Classes", @"HKCU\Software\Classes" })
             {
@@ -936,7 +936,7 @@ namespace LormeZo.Core.Programs
                         {
                             foreach (var prog in RegUtil.ValueNames(owp))
                             {
-                                if (ourApps.Contains(prog))
+                                if (ourProgIds.Contains(prog))
                                     Add(LeftoverKind.RegistryValue, hiveRoot + "\\" + ext + @"\OpenWithProgids",
                                         Confidence.High, L.T("การเชื่อมโยงนามสกุลไฟล์กับโปรแกรม"),
                                         GroupRegistry, valueName: prog);
@@ -1087,9 +1087,9 @@ namespace LormeZo.Core.Programs
                     case LeftoverKind.RegistryValue:
                         if (RegUtil.ValueExists(entry.Path, entry.ValueName))
                         {
-                            var data = PathUtil.ExtractExecutable(RegUtil.GetString(entry.Path, entry.ValueName));
+                            var exe = PathUtil.ExtractExecutable(RegUtil.GetString(entry.Path, entry.ValueName));
                             bool ours = _fp.PathMentionsProduct(entry.Path) ||
-                                        _fp.PathMentionsProduct(entry.ValueName) || UnderInstall(data);
+                                        _fp.PathMentionsProduct(entry.ValueName) || UnderInstall(exe);
                             Add(LeftoverKind.RegistryValue, entry.Path, ours ? Confidence.High : Confidence.Low,
                                 ours ? TraceSure : TraceUnsure, GroupRegistry, valueName: entry.ValueName);
                         }

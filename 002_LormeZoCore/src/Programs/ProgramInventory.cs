@@ -116,7 +116,7 @@ namespace LormeZo.Core.Programs
             int? estKb = RegUtil.GetInt(k, "EstimatedSize");
             // EstimatedSize is stored in KB. For example, 2048 becomes 2,097,152 bytes. Zero or
             // negative values leave the size unset.
-            if (estKb.HasValue && estKb.Value > 0) p.SizeBytes = (long)estKb.Value * 1024L;
+            if (estKb.HasValue && estKb.Value > 0) p.SizeBytes = estKb.Value * 1024L;
 
             string instdate = RegUtil.GetString(k, "InstallDate");
             if (!string.IsNullOrEmpty(instdate) &&

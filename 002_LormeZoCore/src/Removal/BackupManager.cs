@@ -42,8 +42,7 @@ namespace LormeZo.Core.Removal
                 {
                     using (FileStream fs = File.OpenRead(mf))
                     {
-                        var x = new XmlSerializer(typeof(BackupManifest));
-                        var m = (BackupManifest)x.Deserialize(fs);
+                        var m = (BackupManifest)new XmlSerializer(typeof(BackupManifest)).Deserialize(fs);
                         // Dir is taken from where the manifest was found, not from its stored
                         // contents, so a moved or renamed backup folder still resolves.
                         m.Dir = d;
@@ -80,12 +79,12 @@ namespace LormeZo.Core.Removal
                 // Quotes are stripped so the path cannot break out of the quoted argument; /reg:64
                 // imports into the 64-bit view, with a two-minute timeout.
                 ProcessResult pr = ProcessUtil.Run(ProcessUtil.System32("reg.exe"), "import \"" + Path.Combine(m.Dir, k.File).Replace("\"", "") + "\" /reg:64", 120000);
-                Count(r, pr.Ok, L.F("รีจิสทรี {0}", (object)k.Path), pr.StdErr);
+                Count(r, pr.Ok, L.F("รีจิสทรี {0}", k.Path), pr.StdErr);
             }
             foreach (ServiceBackup s in m.Services)
             {
                 ProcessResult pr = ProcessUtil.Run(ProcessUtil.System32("reg.exe"), "import \"" + Path.Combine(m.Dir, s.File).Replace("\"", "") + "\" /reg:64", 120000);
-                Count(r, pr.Ok, L.F("บริการ {0} (มีผลหลังรีสตาร์ท)", (object)s.Name), pr.StdErr);
+                Count(r, pr.Ok, L.F("บริการ {0} (มีผลหลังรีสตาร์ท)", s.Name), pr.StdErr);
             }
             foreach (ValueBackup v in m.Values)
             {
@@ -116,13 +115,13 @@ namespace LormeZo.Core.Removal
                         Count(r, true, null, null);
                     }
                 }
-                catch (Exception ex) { Count(r, false, L.F("ค่า {0}", (object)(v.Key + "\\" + v.Name)), ex.Message); }
+                catch (Exception ex) { Count(r, false, L.F("ค่า {0}", v.Key + "\\" + v.Name), ex.Message); }
             }
             foreach (TaskBackup t in m.Tasks)
             {
                 string err;
                 bool ok = ScheduledTasks.Register(t.Path, Path.Combine(m.Dir, t.File), out err);
-                Count(r, ok, L.F("งาน {0}", (object)t.Path), err);
+                Count(r, ok, L.F("งาน {0}", t.Path), err);
             }
             foreach (PathBackup p in m.PathEntries)
             {
@@ -156,8 +155,8 @@ namespace LormeZo.Core.Removal
             }
             // Running programs only see the new PATH after the environment-change broadcast.
             if (m.PathEntries.Count > 0) NativeMethods.BroadcastEnvironmentChange();
-            if (m.Files.Any(f => f.Recycled)) r.Messages.Add(L.F("ไฟล์/โฟลเดอร์ {0} รายการอยู่ในถังรีไซเคิล — กู้คืนได้จากถังรีไซเคิลของ Windows", (object)m.Files.Count(f => f.Recycled)));
-            if (m.Files.Any(f => !f.Recycled)) r.Messages.Add(L.F("ไฟล์ {0} รายการถูกลบถาวร กู้คืนไม่ได้", (object)m.Files.Count(f => !f.Recycled)));
+            if (m.Files.Any(f => f.Recycled)) r.Messages.Add(L.F("ไฟล์/โฟลเดอร์ {0} รายการอยู่ในถังรีไซเคิล — กู้คืนได้จากถังรีไซเคิลของ Windows", m.Files.Count(f => f.Recycled)));
+            if (m.Files.Any(f => !f.Recycled)) r.Messages.Add(L.F("ไฟล์ {0} รายการถูกลบถาวร กู้คืนไม่ได้", m.Files.Count(f => !f.Recycled)));
             // The manifest is rewritten with Restored set even when some items failed; a failed
             // write is ignored.
             m.Restored = true;
@@ -177,7 +176,7 @@ namespace LormeZo.Core.Removal
             else
             {
                 r.Failed++;
-                r.Messages.Add(L.F("กู้คืนไม่สำเร็จ: {0}", (object)(what + (string.IsNullOrWhiteSpace(err) ? "" : " — " + err.Trim()))));
+                r.Messages.Add(L.F("กู้คืนไม่สำเร็จ: {0}", what + (string.IsNullOrWhiteSpace(err) ? "" : " — " + err.Trim())));
             }
         }
     }

@@ -84,7 +84,7 @@ namespace LormeZo.Core.Removal
     /// </summary>
     public sealed class BackupSession
     {
-        private int _n;
+        private int _fileNumber;
         public BackupManifest Manifest { get; }
         public string Dir => Manifest.Dir;
 
@@ -94,7 +94,7 @@ namespace LormeZo.Core.Removal
         /// The counter is shared by every file type, so names never collide within a session, e.g.
         /// key001.reg, then task002.xml.
         /// </summary>
-        private string NextFile(string prefix, string ext) => Path.Combine(Dir, $"{prefix}{++_n:D3}{ext}");
+        private string NextFile(string prefix, string ext) => Path.Combine(Dir, $"{prefix}{++_fileNumber:D3}{ext}");
 
         public bool ExportKey(string keyPath)
         {
@@ -186,7 +186,7 @@ namespace LormeZo.Core.Removal
         public void Save()
         {
             // The manifest is written over any earlier one in the same folder. Call Save after
-            // every export so all captured steps are listed.
+            // the last export so all captured steps are listed.
             using (var fs = File.Create(Path.Combine(Dir, "manifest.xml")))
                 new XmlSerializer(typeof(BackupManifest)).Serialize(fs, Manifest);
         }

@@ -35,8 +35,8 @@ namespace LormeZo.Core.Removal
             try
             {
                 FileAttributes a = File.GetAttributes(path);
-                // Read-only and system attributes make File.Delete throw, so they are cleared
-                // first.
+                // The read-only attribute makes File.Delete throw, so it is cleared first, together
+                // with hidden and system.
                 if ((a & (FileAttributes.ReadOnly | FileAttributes.Hidden | FileAttributes.System)) != 0) File.SetAttributes(path, FileAttributes.Normal);
                 File.Delete(path);
                 return DeleteOutcome.Deleted;

@@ -30,7 +30,7 @@ namespace LormeZo.Core.Removal
         public Confidence Confidence { get; set; }
         /// <summary>Allowed inside Windows / Program Files.</summary>
         public bool AllowSystemLocation { get; set; }
-        /// <summary>App key this was found for.</summary>
+        /// <summary>Display name of the program this was found for.</summary>
         public string Owner { get; set; }
 
         public long SizeBytes

@@ -61,11 +61,11 @@ namespace LormeZo.Core.Removal
                 // protected folder are never killed.
                 var folders = list.Where(i => i.Kind == LeftoverKind.Folder && !SafetyGuard.IsProtectedPath(i.Path, i.AllowSystemLocation))
                                   .Select(i => i.Path).ToList();
-                foreach (var fp in ProcessUtil.ProcessesUnder(folders))
+                foreach (var proc in ProcessUtil.ProcessesUnder(folders))
                 {
                     // A kill failure or timeout is ignored; the folder delete then reports the
                     // locked file on its own.
-                    try { using (var pr = Process.GetProcessById(fp.pid)) { pr.Kill(); pr.WaitForExit(5000); AppEnv.Log("killed " + fp.pid + " " + fp.path); } }
+                    try { using (var pr = Process.GetProcessById(proc.pid)) { pr.Kill(); pr.WaitForExit(5000); AppEnv.Log("killed " + proc.pid + " " + proc.path); } }
                     catch { }
                 }
             }
@@ -185,7 +185,7 @@ namespace LormeZo.Core.Removal
 
         static (bool, bool, string) RemovePathSegment(LeftoverItem item, BackupSession session)
         {
-            // key = HKLM\SYSTEM\...\Session Manager\Environment, detail = path ของ segment
+            // key = one of LeftoverScanner.EnvironmentKeys, detail = path ของ segment
             using (var k = RegUtil.Open(item.Path, true))
             {
                 if (k == null) return (false, false, L.T("เปิดคีย์ Environment ไม่ได้"));
