@@ -14,8 +14,8 @@ namespace LormeZo
 {
     public partial class MainWindow : Window
     {
-        // (รหัสหน้า, ชื่อบนเมนู, ไอคอน, แหล่งไอคอน, หัวข้อกลุ่ม)
-        private static readonly (string Key, string Title, string Glyph, string Res, string Group)[] NavItems =
+        // (รหัสหน้า, ชื่อบนเมนู, ไอคอน, สีพื้นไอคอน, หัวข้อกลุ่ม)
+        private static readonly (string Key, string Title, string Glyph, string TileBrush, string Group)[] NavItems =
         {
             ("home",      "Smart Care",            "\uE945", "TileTeal",   null),
             ("programs",  L.N("ถอนการติดตั้ง"),   "\uE74D", "TileBlue",   L.N("ทำความสะอาด")),
@@ -74,7 +74,7 @@ namespace LormeZo
 
         private void BuildNav()
         {
-            foreach (var (key, title, glyph, res, group) in NavItems)
+            foreach (var (key, title, glyph, tileBrush, group) in NavItems)
             {
                 // A null group adds no header; an empty string adds an untitled header with a
                 // smaller top margin (10 instead of 16) to separate settings.
@@ -90,7 +90,7 @@ namespace LormeZo
                 var tile = new Border
                 {
                     Style = (Style)FindResource("TileIcon"),
-                    Background = (System.Windows.Media.Brush)FindResource(res),
+                    Background = (System.Windows.Media.Brush)FindResource(tileBrush),
                     Width = 26,
                     Height = 26,
                     CornerRadius = new CornerRadius(7),
@@ -150,7 +150,7 @@ namespace LormeZo
 
         private void Nav_Checked(object sender, RoutedEventArgs e)
         {
-            if (sender is RadioButton b && b.CommandParameter is string k) Show(k);
+            if (sender is RadioButton b && b.CommandParameter is string k) ShowPage(k);
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace LormeZo
             _ => new HomePage(),
         };
 
-        private void Show(string key)
+        private void ShowPage(string key)
         {
             if (!_pages.TryGetValue(key, out var page)) _pages[key] = page = Create(key);
             // Shown pages are told every time, not only on creation, so they can refresh their

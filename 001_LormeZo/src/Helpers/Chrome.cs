@@ -19,7 +19,7 @@ namespace LormeZo.Helpers
         [DllImport("dwmapi.dll")]
         private static extern int DwmSetWindowAttribute(IntPtr hwnd, int attr, ref int value, int size);
 
-        private static readonly Dictionary<Window, (string, bool?)> Attached = new Dictionary<Window, (string, bool?)>();
+        private static readonly Dictionary<Window, (string Caption, bool? Dark)> Attached = new Dictionary<Window, (string Caption, bool? Dark)>();
 
         public static void Attach(Window w, string caption = "SidebarBrush", bool? dark = null)
         {
@@ -58,21 +58,21 @@ namespace LormeZo.Helpers
                 if (h == IntPtr.Zero) return;
 
                 // สีพื้นของส่วนแถบชื่อ = left panel ตามธีมนั้น ๆ (อ่านจาก resource)
-                Color bg = conf.Item1.StartsWith("#")
-                    ? Hex(conf.Item1)
-                    : (w.TryFindResource(conf.Item1) as SolidColorBrush)?.Color ?? Colors.White;
+                Color bg = conf.Caption.StartsWith("#")
+                    ? Hex(conf.Caption)
+                    : (w.TryFindResource(conf.Caption) as SolidColorBrush)?.Color ?? Colors.White;
 
                 // When no dark flag is given, the caption colour decides: Rec. 709 luminance below
                 // 128 means dark, so #202020 gives about 32 and uses white text.
-                bool dark = conf.Item2 ?? (0.2126 * bg.R + 0.7152 * bg.G + 0.0722 * bg.B < 128);
+                bool dark = conf.Dark ?? (0.2126 * bg.R + 0.7152 * bg.G + 0.0722 * bg.B < 128);
 
-                int use = dark ? 1 : 0;
+                int darkMode = dark ? 1 : 0;
                 int round = 2;                              // มุมโค้ง Windows 11
                 int bgRef = ColorRef(bg);
                 int txtRef = ColorRef(dark ? Colors.White : Hex("#1C1C1E"));
                 int bdrRef = ColorRef(dark ? bg : Hex("#D8D8DE"));
 
-                DwmSetWindowAttribute(h, DWMWA_USE_IMMERSIVE_DARK_MODE, ref use, 4);
+                DwmSetWindowAttribute(h, DWMWA_USE_IMMERSIVE_DARK_MODE, ref darkMode, 4);
                 DwmSetWindowAttribute(h, DWMWA_WINDOW_CORNER_PREFERENCE, ref round, 4);
                 DwmSetWindowAttribute(h, DWMWA_CAPTION_COLOR, ref bgRef, 4);
                 DwmSetWindowAttribute(h, DWMWA_TEXT_COLOR, ref txtRef, 4);

@@ -10,16 +10,16 @@ namespace LormeZo.Helpers
     // — ทำงานเฉพาะเมื่อใช้ภาษาอังกฤษ; ข้ามค่าที่ผูก (binding)
     public static class Localizer
     {
-        private static bool _on;
-        private static readonly ConditionalWeakTable<FrameworkElement, object> Done = new ConditionalWeakTable<FrameworkElement, object>();
+        private static bool _registered;
+        private static readonly ConditionalWeakTable<FrameworkElement, object> Translated = new ConditionalWeakTable<FrameworkElement, object>();
 
         public static void Init()
         {
             // Registration happens at most once per process and only for English; switching
             // language later does not register or undo anything.
-            if (_on) return;
+            if (_registered) return;
             if (!Core.Localization.L.IsEnglish) return;
-            _on = true;
+            _registered = true;
             // Both handlers are registered with handledEventsToo so elements are reached even when
             // another handler marked the event handled.
             EventManager.RegisterClassHandler(typeof(FrameworkElement), FrameworkElement.SizeChangedEvent,
@@ -33,8 +33,8 @@ namespace LormeZo.Helpers
             if (!(sender is FrameworkElement fe)) return;
             // Each element is translated once, at whichever of SizeChanged or Loaded comes first;
             // the weak table lets elements be collected after they close.
-            if (Done.TryGetValue(fe, out _)) return;
-            Done.Add(fe, null);
+            if (Translated.TryGetValue(fe, out _)) return;
+            Translated.Add(fe, null);
             Translate(fe);
         }
 
@@ -81,11 +81,11 @@ namespace LormeZo.Helpers
             if (src.BaseValueSource != BaseValueSource.ParentTemplate && src.BaseValueSource != BaseValueSource.Local) return;
             if (!(d.GetValue(p) is string s) || s.Length == 0 || IsIcon(s)) return;
             string ctx = Loc.GetContext(d);
-            string th = null;
+            string translated = null;
             // A context-qualified key "context|text" is tried first so the same text can translate
             // differently per place, then the bare text.
-            if (ctx != null && Core.Localization.L.TryTranslate(ctx + "|" + s, out th)) { d.SetValue(p, th); return; }
-            if (Core.Localization.L.TryTranslate(s, out th)) { d.SetValue(p, th); return; }
+            if (ctx != null && Core.Localization.L.TryTranslate(ctx + "|" + s, out translated)) { d.SetValue(p, translated); return; }
+            if (Core.Localization.L.TryTranslate(s, out translated)) { d.SetValue(p, translated); return; }
             HasThai(s);
         }
 

@@ -35,11 +35,11 @@ namespace LormeZo.Pages
         /// Row buttons inherit the row's BackupManifest as DataContext; anything else yields null
         /// and the handlers return.
         /// </summary>
-        private static BackupManifest? Of(object sender) => (sender as FrameworkElement)?.DataContext as BackupManifest;
+        private static BackupManifest? ManifestOf(object sender) => (sender as FrameworkElement)?.DataContext as BackupManifest;
 
         private async void Restore_Click(object sender, RoutedEventArgs e)
         {
-            if (Of(sender) is not { } m) return;
+            if (ManifestOf(sender) is not { } m) return;
             // A set with nothing restorable holds only files, which are restored from the Windows
             // Recycle Bin instead.
             if (m.RestorableCount == 0) { Ui.Info(L.T("ชุดนี้มีแต่ไฟล์ — กู้คืนไฟล์ได้จากถังรีไซเคิลของ Windows")); return; }
@@ -61,12 +61,12 @@ namespace LormeZo.Pages
 
         private void Open_Click(object sender, RoutedEventArgs e)
         {
-            if (Of(sender) is { } m) Ui.OpenFolder(m.Dir);
+            if (ManifestOf(sender) is { } m) Ui.OpenFolder(m.Dir);
         }
 
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
-            if (Of(sender) is not { } m) return;
+            if (ManifestOf(sender) is not { } m) return;
             if (!Ui.Confirm(L.F("ลบข้อมูลสำรอง \"{0}\"?\nหลังลบจะกู้คืนรายการชุดนี้ไม่ได้อีก", m.Description), danger: true))
                 return;
             BackupManager.Delete(m);

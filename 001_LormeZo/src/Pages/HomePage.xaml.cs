@@ -260,8 +260,8 @@ namespace LormeZo.Pages
             if (!((sender as FrameworkElement)?.DataContext is SmartFinding f)) return;
             if (f.IsLocked)
             {
-                // Any locked id starting with "junk" maps to SmartClean, and "residue" maps to
-                // ResidueFinder. Every other locked id falls through to Privacy.
+                // Any locked id starting with "junk" maps to SmartCare, and "residue" maps to
+                // SystemRepair. Every other locked id falls through to DeepJunk.
                 var feat = f.Id.StartsWith("junk") ? ProFeature.SmartCare
                          : f.Id == "residue" ? ProFeature.SystemRepair
                          : ProFeature.DeepJunk;

@@ -294,10 +294,10 @@ public partial class ProgramsPage : UserControl, IPage
         // feature.
         if (targets.Count > 1 && !Pro.Require(ProFeature.BatchUninstall, Window.GetWindow(this))) return;
 
-        var nr = targets.Where(p => p.NoRemove).ToList();
-        if (nr.Count > 0 && !Ui.Confirm(
+        var noRemove = targets.Where(p => p.NoRemove).ToList();
+        if (noRemove.Count > 0 && !Ui.Confirm(
               L.F("โปรแกรมต่อไปนี้ระบุว่าไม่ควรถอนออก:\n• {0}\n\nต้องการดำเนินการต่อหรือไม่?",
-                   string.Join("\n• ", nr.Select(p => p.DisplayName))), "LormeZo", destructive: true))
+                   string.Join("\n• ", noRemove.Select(p => p.DisplayName))), "LormeZo", destructive: true))
             return;
 
         Run(targets, forced: false);

@@ -103,7 +103,7 @@ namespace LormeZo.Pages
             _busy = true;
             Loading.Visibility = Visibility.Visible;
             bool deprov = Deprovision.IsChecked == true;
-            int ok = 0;
+            int removed = 0;
             foreach (var a in sel)
             {
                 LoadingText.Text = L.F("กำลังลบ: {0}", a.DisplayName);
@@ -112,7 +112,7 @@ namespace LormeZo.Pages
                 // is filled only through the ref argument.
                 bool done = await System.Threading.Tasks.Task.Run(() => StoreAppManager.Remove(a, deprov, ref err));
                 a.Status = done ? L.T("ลบแล้ว") : L.F("ไม่สำเร็จ: {0}", err);
-                if (done) ok++;
+                if (done) removed++;
             }
             Loading.Visibility = Visibility.Collapsed;
             _busy = false;
@@ -121,7 +121,7 @@ namespace LormeZo.Pages
             // above; failed apps stay listed with their error.
             foreach (var a in sel.Where(a => a.Status == L.T("ลบแล้ว"))) _apps.Remove(a);
             UpdateSummary();
-            Ui.Info(L.F("ลบสำเร็จ {0} จาก {1} แอป", ok, sel.Count), "LormeZo");
+            Ui.Info(L.F("ลบสำเร็จ {0} จาก {1} แอป", removed, sel.Count), "LormeZo");
         }
     }
 }
