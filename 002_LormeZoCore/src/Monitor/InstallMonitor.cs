@@ -468,9 +468,10 @@ namespace LormeZo.Core.Monitor
 
         /// <summary>
         /// Produces the leftover list: everything present now that the snapshot predates.
-        /// The registry is walked under HKLM\SOFTWARE and HKCU\Software, and the two Environment keys —
-        /// HKCU is where installs live for per-user software. HKEY_CLASSES_ROOT is a merged view of the Classes keys
-        /// under both, so it is never walked separately and never reported as a separate change.
+        /// The registry is walked under HKLM\SOFTWARE and HKCU\Software, and the two Environment
+        /// keys — HKCU is where installs live for per-user software. HKEY_CLASSES_ROOT is a merged
+        /// view of the Classes keys under both, so it is never walked separately and never
+        /// reported as a separate change.
         /// </summary>
         public static MonitorResult Diff(Snapshot before, IProgress<string> progress = null, CancellationToken ct = default)
         {
